@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+public static class DictionaryExtensions
+{
+  public static TKey FindKeyByValue<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TValue value)
+  {
+    if (dictionary == null)
+      throw new ArgumentNullException("dictionary");
+
+    foreach (KeyValuePair<TKey, TValue> kvp in dictionary)
+      if (value.Equals(kvp.Value))
+        return kvp.Key;
+
+    return default(TKey);
+  }
+}
