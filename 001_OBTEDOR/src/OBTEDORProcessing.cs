@@ -2118,7 +2118,7 @@ public class OBTEDORProcessing
 		int columns = rawGlyphs.columns();
 		int rows = rawGlyphs.rows();
 
-		OBTEDOR.Sheet sheet = new OBTEDOR.Sheet(columns, rows, OBTEDOR.Tile.UNKNOWN);
+		OBTEDOR.Sheet sheet = new OBTEDOR.Sheet(columns, rows, OBTEDOR.Tile.Empty);
 		int[] ground = new int[columns * rows];
 		bool[,] boolGrid = new bool[columns+2, rows+2];
 
@@ -3664,7 +3664,7 @@ public class OBTEDORProcessing
 		int columns = rawGlyphs.columns();
 		int rows = rawGlyphs.rows();
 
-		OBTEDOR.Sheet sheet = new OBTEDOR.Sheet(columns, rows, OBTEDOR.Tile.UNKNOWN);
+		OBTEDOR.Sheet sheet = new OBTEDOR.Sheet(columns, rows, OBTEDOR.Tile.Empty);
 		int[] ground = new int[columns * rows];
 		bool[,] boolGrid = new bool[columns+2, rows+2];
 

@@ -650,7 +650,7 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
             glyphWorld = new OBTEDOR.GlyphWorld();
         }
         glyphWorld.SetWorldSaveDelegate(this);
-        OBTEDOR.GridLocation origin = new OBTEDOR.GridLocation(topLeftRow, topLeftColumn);
+        OBTEDOR.GridLocation origin = new OBTEDOR.GridLocation(topLeftColumn, topLeftRow);
         foreach(OBTEDOR.GlyphSheet sheet in unpositionedSheets) {
             if (sheet.sheetID() == sheetID) {
                 glyphWorld.addSheet(sheet, origin);
@@ -1616,16 +1616,16 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
     }
 
     /// <summary>
-    /// The mode is applied only when this call creates the glyph world and the mode is not None.
+    /// The mode is applied only when this call creates the glyph world and the mode is not UNKNOWN.
     /// The tested flag is cleared before the glyphs change.
     /// </summary>
     public void setGlyphsForSheet(OBTEDOR.GlyphGrid glyphs, OBTEDOR.SheetMode sheetMode, int sheetID) {
         if (glyphWorld == null) {
             glyphWorld = new OBTEDOR.GlyphWorld();
-            if (sheetMode != OBTEDOR.SheetMode.None) {
+            glyphWorld.SetWorldSaveDelegate(this);
+            if (sheetMode != OBTEDOR.SheetMode.UNKNOWN) {
                 glyphWorld.setSheetMode(sheetMode);
             }
-            glyphWorld.SetWorldSaveDelegate(this);
         }
         resetUserTestedWorld();
         glyphWorld.setGlyphsForSheetID(glyphs, sheetMode, sheetID);

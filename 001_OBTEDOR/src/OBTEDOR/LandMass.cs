@@ -370,7 +370,7 @@ namespace OBTEDOR
                 {
                     switch (this.tiles[j + i * this.columns_])
                     {
-                        case (Tile.Fire_Empty):
+                        case (Tile.Empty):
                             {
                                 break;
                             }

@@ -133,4 +133,59 @@ namespace OBTEDOR {
         bool deleteWorldFile(World theWorld);
         bool deleteWorldSheetFile(World theWorld, Sheet theSheet);
     }
+
+    /// <summary>
+    /// How a sheet's glyphs are drawn. UNKNOWN is 0, so an unset mode reads as UNKNOWN.
+    /// </summary>
+    public enum SheetMode { UNKNOWN = 0, Stamp = 1, Glyph = 2 }
+
+    public enum SheetType { }
+
+    /// <summary>
+    /// Stored as Int32; numbered in the order of the caret tiles.
+    /// </summary>
+    public enum Direction { Direction_Up = 0, Direction_Down = 1, Direction_Left = 2, Direction_Right = 3 }
+
+    /// <summary>
+    /// Stored as Int32; numbered in the order of the DesignBuilder_Powerup_* tiles.
+    /// </summary>
+    public enum PowerUpType { None = 0, Health = 1, JetPack = 2, Robot = 3, Armor = 4, Bombs = 5, Gun = 6 }
+
+    /// <summary>
+    /// Stored as Int32; numbered in the order of the DesignBuilder_Hero_* tiles.
+    /// </summary>
+    public enum HeroType { NONE = 0, Jake = 2 }
+
+    public enum LockState { Unlocked = 0, LockedMinor = 1, LockedMajor = 2 }
+
+    public enum SwitchButtonPressType { Touch = 0 }
+
+    /// <summary>
+    /// NOT_PRESENT is 0, so a default OptionalItem is absent.
+    /// </summary>
+    public enum Present { NOT_PRESENT = 0, PRESENT = 1 }
+
+    public enum EnemyType { Enemy_None = 0 }
+
+    public enum BlockType { UnknownBlockType = 0, Exploding = 1, Switchable = 2, LockedMinor = 3, LockedMajor = 4 }
+
+    /// <summary>
+    /// Storage backend for the glyph world and its glyph sheets; OBTEDORProject implements it.
+    /// </summary>
+    public interface GlyphWorldSaveProxy
+    {
+        System.IO.BinaryReader readerForGlyphWorld();
+        System.IO.BinaryReader readerForGlyphSheet(int sheetID);
+        System.IO.BinaryWriter writerForGlyphWorld(GlyphWorld theWorld);
+        System.IO.BinaryWriter writerForGlyphSheet(GlyphSheet theSheet);
+        bool deleteGlyphSheetFile(GlyphSheet theSheet);
+    }
+
+    /// <summary>
+    /// Where a Sheet saves itself; World implements it.
+    /// </summary>
+    public interface SheetSaveProxy
+    {
+        System.IO.BinaryWriter writerForSheet(Sheet theSheet);
+    }
 }

@@ -2188,7 +2188,7 @@ namespace OBTEDOR {
 		}
 		
 		public void addTreasureChest (int column, int row) {
-			stillFeatures.treasureChests.Add (new TreasureChest (column, row, LockState.Unlocked, TreasurePrizeType.None));
+			stillFeatures.treasureChests.Add (new TreasureChest (column, row, LockState.Unlocked, TreasurePrizeType.NONE));
 		}
 		
 		public void addWavingSnail (int column, int row) {

@@ -1,0 +1,178 @@
+using System;
+using System.IO;
+using OBTEDOR;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs L1-L6: a project is made, a sheet captured, made, placed, edited and re-moded.</summary>
+public class LevelBuildingTests : Scene
+{
+    const int GroundStamp = 4080, LavaStamp = 4032, PlatformStamp = 4064, Checkpoint = 224, Top = 4, Bottom = 8, Left = 1, Right = 2;
+
+    static string Worlds { get { return Application.persistentDataPath + "/Worlds/"; } }
+
+    static GlyphGrid GroundStrip()
+    {
+        GlyphGrid grid = new GlyphGrid(6, 5);
+        for (int c = 0; c < 6; c++) grid.stampInsideBlockAt(c, 4, GroundStamp);
+        return grid;
+    }
+
+    static Sheet Process(GlyphGrid grid, SheetMode mode)
+    {
+        Sheet sheet = new Sheet();
+        OBTEDORProcessing.ProcessGlyphs(new GlyphSheet(grid, mode, 7), ref sheet);
+        return sheet;
+    }
+
+    [Fact]
+    public void EmptyProjectIsSavedWithItsMetaData()
+    {
+        OBTEDORProject project = OBTEDORProject.EmptyProject();
+        Assert.True(File.Exists(Worlds + project.ProjectID() + "/meta.json"));
+    }
+
+    [Fact]
+    public void EditorCaptureDeliversTheFaceGridAfterOneSecond()
+    {
+        new GameObject("bridge").AddComponent<OBTEDORNativeInterface>();
+        OBTEDORProject project = new OBTEDORProject(false);
+        GlyphGrid captured = null;
+        project.CaptureSheetGrid(default(SheetType), grid => captured = grid);
+        Host.RunFrames(49);
+        Assert.Null(captured);
+        Host.RunFrames(1);
+        Assert.Equal(20, captured.columns());
+        Assert.Equal(144, captured.blockAt(4, 4) & 4080);
+    }
+
+    [Fact]
+    public void CaptureThatIsNotAGridGivesNull()
+    {
+        OBTEDORNativeInterface bridge = new GameObject("bridge").AddComponent<OBTEDORNativeInterface>();
+        GlyphGrid captured = new GlyphGrid(1, 1);
+        new OBTEDORProject(false).CaptureSheetGrid(default(SheetType), grid => captured = grid);
+        bridge.HANU__glyphCaptureCompleted(Convert.ToBase64String(new byte[] { 1 }));
+        Assert.Null(captured);
+    }
+
+    [Fact]
+    public void SheetFromGridIsUnpositionedSavedAndListed()
+    {
+        OBTEDORProject project = OBTEDORProject.EmptyProject();
+        GlyphSheet sheet = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp);
+        Assert.Equal(1, project.NumberOfSheetsInProject());
+        Assert.Equal(0, project.numberOfPositionedSheets());
+        Assert.True(File.Exists(Worlds + project.ProjectID() + "/" + sheet.sheetID() + ".ppgsheet"));
+        Assert.Contains(project.ProjectID(), OBTEDORProject.MyLocalProjectIDs());
+        Assert.Same(sheet, project.GlyphSheetWithID(sheet.sheetID()));
+        Assert.Equal(GroundStamp, project.glyphBlockAt(sheet.sheetID(), 0, 4) & 4080);
+        Assert.Equal(0, project.glyphBlockAt(sheet.sheetID() + 1, 0, 4));
+        int unpositioned = 0;
+        project.EnumerateUnpositionedSheets(s => unpositioned++);
+        Assert.Equal(1, unpositioned);
+    }
+
+    [Fact]
+    public void PlacedSheetIsBuiltIntoTilesAtItsRowAndColumn()
+    {
+        OBTEDORProject project = OBTEDORProject.EmptyProject();
+        project.setSheetMode(SheetMode.Stamp);
+        int id = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp).sheetID();
+        project.PositionGlyphSheet(id, 0, 20);
+
+        Sheet sheet = project.SheetWithID(id);
+        Assert.Equal(20, sheet.origin.column);
+        Assert.Equal(0, sheet.origin.row);
+        Assert.Equal(Tile.Ground_LeftCap, sheet.TileAtColumnRow(0, 4));
+        Assert.Equal(Tile.Ground_Horizontal, sheet.TileAtColumnRow(2, 4));
+        Assert.Equal(Tile.Empty, sheet.TileAtColumnRow(2, 2));
+        Assert.Equal(new[] { id }, project.getAllSheetIDs().ToArray());
+        Assert.Equal(1, project.numberOfPositionedSheets());
+
+        project.PositionGlyphSheet(id, 20, 0);
+        Assert.Equal(20, project.SheetWithID(id).origin.row);
+
+        project.UnpositionGlyphSheet(id);
+        Assert.Equal(0, project.numberOfPositionedSheets());
+        Assert.Equal(Tile.Ground_LeftCap, project.sheetFromGlyphSheetWithID(id).TileAtColumnRow(0, 4));
+        project.PositionGlyphSheet(id, 0, 0);
+        project.DeleteGlyphSheet(id);
+        Assert.Equal(0, project.NumberOfSheetsInProject());
+        Assert.Empty(project.getAllSheetIDs());
+    }
+
+    [Fact]
+    public void EditedGlyphsRebuildThePlacedSheet()
+    {
+        OBTEDORProject project = OBTEDORProject.EmptyProject();
+        project.setSheetMode(SheetMode.Stamp);
+        int id = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp).sheetID();
+        project.PositionGlyphSheet(id, 0, 0);
+
+        Assert.True(project.ModifyGlyphSheetWithID(id, sheet => sheet.grid().stampMode_EraseBlockAt(5, 4)));
+        Assert.Equal(Tile.Ground_RightCap, project.SheetWithID(id).TileAtColumnRow(4, 4));
+        Assert.Equal(Tile.Empty, project.SheetWithID(id).TileAtColumnRow(5, 4));
+
+        GlyphGrid redrawn = GroundStrip();
+        redrawn.stampInsideBlockAt(2, 3, GroundStamp);
+        project.setGlyphsForSheet(redrawn, SheetMode.Stamp, id);
+        Assert.Equal(Tile.Ground_TopCap, project.SheetWithID(id).TileAtColumnRow(2, 3));
+    }
+
+    [Fact]
+    public void SwitchingModeConvertsTheSheetsGlyphs()
+    {
+        OBTEDORProject project = OBTEDORProject.EmptyProject();
+        project.setSheetMode(SheetMode.Stamp);
+        int id = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp).sheetID();
+        Assert.True(project.setSheetMode(SheetMode.Glyph));
+        Assert.Equal(Top | Bottom | Left, project.glyphBlockAt(id, 0, 4));
+        Assert.False(project.setSheetMode(SheetMode.Glyph));
+        Assert.True(project.setSheetMode(SheetMode.Stamp));
+        Assert.Equal(GroundStamp, project.glyphBlockAt(id, 0, 4) & 4080);
+    }
+
+    [Fact]
+    public void LavaAndCornerQuestionsAnswerForBothModes()
+    {
+        GlyphGrid stamp = GroundStrip();
+        stamp.stampInsideBlockAt(0, 4, LavaStamp);
+        stamp.stampInsideBlockAt(1, 4, LavaStamp);
+        Assert.Equal(2, OBTEDORProcessing.lavaCountForStampModeSheet(stamp));
+        Assert.False(OBTEDORProcessing.topLeftCornerOfStampModeSheetWouldBeGround(stamp));
+        Assert.Equal(0, OBTEDORProcessing.lavaCountForStampModeSheet(GroundStrip()));
+    }
+
+    [Fact]
+    public void GlyphOutlineOnTheBottomRowIsGround()
+    {
+        GlyphGrid glyphs = new GlyphGrid(6, 5);
+        for (int c = 0; c < 6; c++) glyphs.addEdgeAt(c, 4, Top, true);
+        Sheet sheet = Process(glyphs, SheetMode.Glyph);
+        Assert.Equal(Tile.Ground_Horizontal, sheet.TileAtColumnRow(2, 4));
+        Assert.Equal(Tile.Empty, sheet.TileAtColumnRow(2, 3));
+    }
+
+    [Fact]
+    public void PlatformAndCheckpointMarksBecomeTheirFeatures()
+    {
+        GlyphGrid grid = GroundStrip();
+        for (int c = 1; c < 4; c++) grid.stampInsideBlockAt(c, 1, PlatformStamp);
+        grid.stampInsideBlockAt(5, 3, Checkpoint);
+        Sheet sheet = Process(grid, SheetMode.Stamp);
+        Assert.Equal(Tile.Platform_Left, sheet.TileAtColumnRow(1, 1));
+        Assert.Equal(Tile.Platform_Middle, sheet.TileAtColumnRow(2, 1));
+        Assert.Equal(Tile.Platform_Right, sheet.TileAtColumnRow(3, 1));
+        Assert.True(sheet.hasCheckpointAt(new GridLocation(5, 3)));
+    }
+
+    [Fact]
+    public void BlankGridBuildsAnEmptySheet()
+    {
+        GlyphGrid blank = new GlyphGrid(4, 4);
+        Assert.True(blank.isBlank());
+        Sheet sheet = Process(blank, SheetMode.Glyph);
+        for (int c = 0; c < 4; c++) for (int r = 0; r < 4; r++) Assert.Equal(Tile.Empty, sheet.TileAtColumnRow(c, r));
+    }
+}
