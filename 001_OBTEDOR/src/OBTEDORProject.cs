@@ -75,6 +75,8 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
         world.SetWorldSaveDelegate(this);
 
         SaveProject();
+        aSheet.SetSaveDelegate(this);
+        aSheet.Save();
     }
 
     private delegate void CreationCallback(string directoryPath);
@@ -1529,6 +1531,7 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
     /// Runs on the calling thread, and the callback fires before this returns.
     /// </summary>
     public void SaveProjectInBackground(OBTEDORProjectBackgroundSave callback) {
+        saveInBackgroundCallback = callback;
         bool success = doLocalSave();
         callback.didFinishSave(success);
     }
@@ -1571,6 +1574,7 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
                         string sheetPath = projectFolderPath + "/" + unpositionedID + ".ppgsheet";
                         OBTEDOR.GlyphSheet glyphSheet = new OBTEDOR.GlyphSheet(sheetPath);
                         if (glyphSheet != null) {
+                            glyphSheet.SetSaveDelegate(project);
                             project.unpositionedSheets.Add(glyphSheet);
                         }
                     }
@@ -1610,9 +1614,9 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
     }
     public bool isEmpty() {
         if (glyphWorld != null || unpositionedSheets.Count > 0 || !world.isEmpty()) {
-            return true;
+            return false;
         }
-        return false;
+        return true;
     }
 
     /// <summary>
@@ -1714,11 +1718,11 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
     public static void createTestProject(string id) {
         OBTEDORProject project = OBTEDORProject.ProjectWithID(id);
 
-        project.world = new OBTEDOR.World();
+        project.world = new OBTEDOR.World(true);
         project.world.SetWorldSaveDelegate(project);
         OBTEDOR.Sheet newSheet;
 
-        newSheet = new OBTEDOR.Sheet();
+        newSheet = new OBTEDOR.Sheet(20, 20);
         newSheet.sheetID = 1;
 
         newSheet.stillFeatures.wavingSnail.present = OBTEDOR.Present.PRESENT;

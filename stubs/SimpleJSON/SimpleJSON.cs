@@ -38,7 +38,7 @@ namespace SimpleJSON
             if (members != null)
             {
                 List<string> parts = new List<string>();
-                foreach (KeyValuePair<string, JSONNode> kv in members) parts.Add(Quote(kv.Key) + ":" + kv.Value);
+                foreach (KeyValuePair<string, JSONNode> kv in members) parts.Add(Quote(kv.Key) + ":" + kv.Value.ToString());
                 return "{" + string.Join(",", parts) + "}";
             }
             if (items != null) return "[" + string.Join(",", items) + "]";

@@ -978,7 +978,9 @@ namespace OBTEDOR {
 				// PowerUpAt returns a fallback on a miss, so a matching column is taken as proof
 				// of a hit.
 				if (fromPU.location.column == stillFeatures.powerups[i].location.column) {
-					stillFeatures.powerups[i].setPower (fromPU.power);
+					PowerUp updated = stillFeatures.powerups[i];
+					updated.setPower (fromPU.power);
+					stillFeatures.powerups[i] = updated;
 				}
 			}
 		}
@@ -1719,11 +1721,12 @@ namespace OBTEDOR {
 		
 		public bool subdefinePowerUp (PowerUpType toType, int column, int row) {
 			GridLocation location = new GridLocation (column, row);
-			// Find returns a default PowerUp on a miss, and the location comparison tells the
-			// cases apart; changing p.power only alters a local copy if PowerUp is a struct.
-			PowerUp p = stillFeatures.powerups.Find (delegate(PowerUp q) { return location == q.location; });
-			if (p.location == location) {
+			// PowerUp is a struct, so the edited copy is written back by index.
+			int i = stillFeatures.powerups.FindIndex (delegate(PowerUp q) { return location == q.location; });
+			if (i >= 0) {
+				PowerUp p = stillFeatures.powerups[i];
 				p.power = toType;
+				stillFeatures.powerups[i] = p;
 				return true;
 			}
 			return false;
