@@ -157,10 +157,10 @@ public class PPUtil : MonoBehaviour
   private static IEnumerable<T> ShuffleInternal<T>(T[] array, int count)
   {
     var rng = new System.Random();
-    for (int n = 0; n < Math.Min(count, array.Length) - 1; n++)
+    for (int n = 0; n < Math.Min(count, array.Length); n++)
     {
-      // NB, Next's upper bound is exclusive.
-      int k = rng.Next(n + 1, array.Length);
+      // NB, Next's upper bound is exclusive; k may be n, so an element can stay.
+      int k = rng.Next(n, array.Length);
       T t = array[n];
       array[n] = array[k];
       array[k] = t;
