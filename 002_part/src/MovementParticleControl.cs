@@ -39,7 +39,7 @@ public class MovementParticleControl : MonoBehaviour
 		if(particleObj == null || !allowMovementParticleControl )
 		{
 			isActive=false;
-			particleSystem.enableEmission = false;
+			mParticleSystem.enableEmission = false;
 			StopCoroutine("UpdateParticle");
 		}
 	}

@@ -87,6 +87,8 @@ public static class ProceduralBuilder
 				{
 					closedList.Add(it);
 					it = it.Left;
+					if (it != null)
+						itInfo = it.GetComponent<TileInfo>();
 					continue;
 				}
 				
@@ -118,6 +120,8 @@ public static class ProceduralBuilder
 				{
 					closedList.Add(it);
 					it = it.Right;
+					if (it != null)
+						itInfo = it.GetComponent<TileInfo>();
 					continue;
 				}
 

@@ -126,7 +126,7 @@ public class ProceduralBushGeneration : MonoBehaviour
 			if(bush.transform.localPosition.x + sprite.GetBounds().size.x / 2 > maxX )
 			{
 				float over = (bush.transform.localPosition.x + sprite.GetBounds().size.x / 2) - maxX;
-				float clip = (bush.transform.localScale.x - over);
+				float clip = (bush.transform.localPosition.x - over);
 				bush.transform.localPosition = new Vector3(clip,  bush.transform.localPosition.y, bush.transform.localPosition.z);
 			}
 		}

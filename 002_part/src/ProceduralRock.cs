@@ -114,7 +114,7 @@ public class ProceduralRockGenerator : MonoBehaviour
 			if(bush.transform.localPosition.x + sprite.GetBounds().size.x / 2 > maxX )
 			{
 				float over = (bush.transform.localPosition.x + sprite.GetBounds().size.x / 2) - maxX;
-				float clip = (bush.transform.localScale.x - over);
+				float clip = (bush.transform.localPosition.x - over);
 				bush.transform.localPosition = new Vector3(clip,  bush.transform.localPosition.y, bush.transform.localPosition.z);
 			}
 		bush.transform.localRotation = Quaternion.Euler(0,0,rotation);

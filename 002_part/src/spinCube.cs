@@ -12,7 +12,7 @@ public class spinCube : MonoBehaviour {
 
 		// Scaling by Time.deltaTime makes rotateSpeed degrees per second, so 10 gives one full
 		// turn every 36 seconds.
-		gameObject.transform.RotateAround(transform.localPosition, Vector3.up, rotateSpeed * Time.deltaTime);
+		gameObject.transform.RotateAround(transform.position, Vector3.up, rotateSpeed * Time.deltaTime);
 	
 	}
 }

@@ -75,20 +75,22 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-        public void SetActive(bool value) { active = value; }
+        /// <summary>Activating runs Awake on components that have not had it, as the engine does.</summary>
+        public void SetActive(bool value) { active = value; if (activeInHierarchy) RunAwake(); }
 
         void Attach(Component c) { c.gameObject = this; components.Add(c); }
 
-        /// <summary>Runs the new component's Awake at once, as the engine does.</summary>
+        /// <summary>Runs the new component's Awake at once on an active object, as the engine does.</summary>
         public T AddComponent<T>() where T : Component, new()
         {
             T c = new T();
             Attach(c);
-            Host.Call(c, "Awake");
+            if (activeInHierarchy) { c.awoken = true; Host.Call(c, "Awake"); }
             return c;
         }
 
         public T GetComponent<T>() where T : class { return components.OfType<T>().FirstOrDefault(); }
+        public T[] GetComponents<T>() where T : class { return components.OfType<T>().ToArray(); }
 
         public T GetComponentInChildren<T>() where T : class
         {
@@ -139,7 +141,8 @@ namespace UnityEngine
 
         internal void RunAwake()
         {
-            foreach (Component c in components.ToArray()) Host.Call(c, "Awake");
+            if (!activeInHierarchy) return;
+            foreach (Component c in components.ToArray()) if (!c.awoken) { c.awoken = true; Host.Call(c, "Awake"); }
             foreach (Transform child in transform.children.ToArray()) child.gameObject.RunAwake();
         }
 
@@ -155,6 +158,7 @@ namespace UnityEngine
 
     public class Component : Object
     {
+        internal bool awoken;
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
@@ -166,7 +170,7 @@ namespace UnityEngine
         public Renderer renderer { get { return gameObject.renderer; } }
         public GUIText guiText { get { return gameObject.guiText; } }
         public ParticleSystem particleSystem { get { return gameObject.particleSystem; } }
-        internal virtual Component CloneComponent() { return (Component)MemberwiseClone(); }
+        internal virtual Component CloneComponent() { Component c = (Component)MemberwiseClone(); c.awoken = false; return c; }
     }
 
     public class Behaviour : Component
