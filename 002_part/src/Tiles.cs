@@ -40,6 +40,11 @@ public class AdjacentTiles : MonoBehaviour
 	public AdjacentTiles Left { get; private set; }
 	public AdjacentTiles Right { get; private set; }
 
+	void Start()
+	{
+		SeekAdjacent();
+	}
+
 	/// <summary>
 	/// Finds the neighbours from the tiles in the scene; a missing one is null.
 	/// </summary>
