@@ -46,6 +46,17 @@ public class PlayTests : Scene
         return new JumpVariables { Velocity = velocity, GravityDelay = 0.1f, GravityScale = 0.5f, Animation = clip, SoundEffect = new AudioClip { name = clip + "-sound" } };
     }
 
+    static void Arrows()
+    {
+        foreach (string arrowName in new[] { "UpArrow", "DownArrow" })
+        {
+            GameObject arrow = new GameObject(arrowName);
+            arrow.AddComponent<Renderer>();
+            arrow.AddComponent<Collider>();
+            arrow.AddComponent<tk2dSprite>();
+        }
+    }
+
     static bool Has(GameObject player, StateFlags flag) { return player.GetComponent<States>().CurrentHas(flag); }
 
     static void RunUntil(Func<bool> done, int maxFrames = 400)
@@ -166,13 +177,7 @@ public class PlayTests : Scene
     {
         Box("ground", "Ground", Vector3.zero, new Vector2(40, 1));
         Box("vine", "Climbable", new Vector3(0.5f, 5, 0), new Vector2(1, 8));
-        foreach (string arrowName in new[] { "UpArrow", "DownArrow" })
-        {
-            GameObject arrow = new GameObject(arrowName);
-            arrow.AddComponent<Renderer>();
-            arrow.AddComponent<Collider>();
-            arrow.AddComponent<tk2dSprite>();
-        }
+        Arrows();
         GameObject player = Player(0, 1.575f);
         player.SetActive(false);
         Climber climber = player.AddComponent<Climber>();
@@ -208,13 +213,7 @@ public class PlayTests : Scene
     public void ClimbingStopsWhenStunnedAndWaitsOutTheLatchInTheAir()
     {
         Box("vine", "Climbable", new Vector3(0.5f, 5, 0), new Vector2(1, 20));
-        foreach (string arrowName in new[] { "UpArrow", "DownArrow" })
-        {
-            GameObject arrow = new GameObject(arrowName);
-            arrow.AddComponent<Renderer>();
-            arrow.AddComponent<Collider>();
-            arrow.AddComponent<tk2dSprite>();
-        }
+        Arrows();
         GameObject player = Player(0, 6);
         player.SetActive(false);
         Climber climber = player.AddComponent<Climber>();
