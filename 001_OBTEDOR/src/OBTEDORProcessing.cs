@@ -121,7 +121,7 @@ public class OBTEDORProcessing
 		int columns = glyphs.columns();
 		int rows = glyphs.rows();
 		
-		OBTEDOR.Sheet sheet = new OBTEDOR.Sheet(columns, rows, OBTEDOR.Tile.UNKNOWN);
+		OBTEDOR.Sheet sheet = new OBTEDOR.Sheet(columns, rows, OBTEDOR.Tile.Empty);
 		int[] ground = new int[columns * rows];
 		bool[,] boolGrid = new bool[columns+2, rows+2];
 		

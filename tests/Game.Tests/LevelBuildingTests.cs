@@ -142,6 +142,13 @@ public class LevelBuildingTests : Scene
         Assert.Equal(2, OBTEDORProcessing.lavaCountForStampModeSheet(stamp));
         Assert.False(OBTEDORProcessing.topLeftCornerOfStampModeSheetWouldBeGround(stamp));
         Assert.Equal(0, OBTEDORProcessing.lavaCountForStampModeSheet(GroundStrip()));
+        // Lone lava stamps beside a lava column give a fireball; the quick count sees it as the full build does.
+        GlyphGrid fireball = new GlyphGrid(3, 4);
+        fireball.stampInsideBlockAt(0, 0, LavaStamp);
+        fireball.stampInsideBlockAt(1, 1, LavaStamp);
+        fireball.stampInsideBlockAt(0, 2, LavaStamp);
+        fireball.stampInsideBlockAt(0, 3, LavaStamp);
+        Assert.Equal(Process(new GlyphGrid(fireball), SheetMode.Stamp).lavaCount(), OBTEDORProcessing.lavaCountForStampModeSheet(fireball));
     }
 
     [Fact]
