@@ -609,7 +609,7 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
 
     /// <summary>
     /// The new sheet always starts unpositioned and takes the glyph world's mode, even if a
-    /// different sheetMode was passed in.
+    /// different sheetMode was passed in. A world with no mode yet adopts the mode passed in.
     /// </summary>
     public OBTEDOR.GlyphSheet CreateSheetFromGrid(OBTEDOR.GlyphGrid grid, OBTEDOR.SheetMode sheetMode) {
         OBTEDOR.D.Log("CreateSheetFromGrid() start");
@@ -618,6 +618,9 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
             glyphWorld = new OBTEDOR.GlyphWorld();
         }
         glyphWorld.SetWorldSaveDelegate(this);
+        if (glyphWorld.sheetMode() == OBTEDOR.SheetMode.UNKNOWN && sheetMode != OBTEDOR.SheetMode.UNKNOWN) {
+            glyphWorld.setSheetMode(sheetMode);
+        }
 
         OBTEDOR.GlyphSheet glyphSheet = glyphWorld.createGlyphSheetFromGrid(grid, sheetMode);
         glyphSheet.setSheetMode(glyphWorld.sheetMode());
@@ -1599,21 +1602,22 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
         return project;
     }
     /// <summary>
-    /// loaded is always set to 0 here, and the metadata object is built from the path with its
-    /// projectID overwritten.
+    /// loaded is 1 when meta.json was read and 0 otherwise. The metadata object is read from the
+    /// path with its projectID overwritten.
     /// </summary>
     public static OBTEDORProjectMetaData LoadMetaData(string projectID, ref int loaded) {
-        loaded = 0;
         string path = baseStoragePath() + projectID + "/" + "meta.json";
 
-        return new OBTEDORProjectMetaData(path){projectID = projectID};
+        OBTEDORProjectMetaData metaData = new OBTEDORProjectMetaData(){projectID = projectID};
+        loaded = metaData.LoadFromFile(path) ? 1 : 0;
+        return metaData;
     }
     public static OBTEDORProject EmptyProject() {
         OBTEDORProject aProject = new OBTEDORProject();
         return aProject;
     }
     public bool isEmpty() {
-        if (glyphWorld != null || unpositionedSheets.Count > 0 || !world.isEmpty()) {
+        if ((glyphWorld != null && !glyphWorld.isEmpty()) || unpositionedSheets.Count > 0 || !world.isEmpty()) {
             return false;
         }
         return true;
@@ -1720,6 +1724,14 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
 
         project.world = new OBTEDOR.World(true);
         project.world.SetWorldSaveDelegate(project);
+        project.SaveProject();
+
+        project.glyphWorld = new OBTEDOR.GlyphWorld();
+        project.glyphWorld.SetWorldSaveDelegate(project);
+            
+        OBTEDOR.GlyphGrid testGrid = new OBTEDOR.GlyphGrid(20,20);
+        project.setGlyphsForSheet(testGrid, OBTEDOR.SheetMode.Glyph, 1);
+
         OBTEDOR.Sheet newSheet;
 
         newSheet = new OBTEDOR.Sheet(20, 20);
@@ -1730,12 +1742,6 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
         newSheet.stillFeatures.wavingSnail.location.row = 3;
 
         project.world.addSheet(newSheet);
-
-        project.glyphWorld = new OBTEDOR.GlyphWorld();
-        project.glyphWorld.SetWorldSaveDelegate(project);
-            
-        OBTEDOR.GlyphGrid testGrid = new OBTEDOR.GlyphGrid(20,20);
-        project.setGlyphsForSheet(testGrid, OBTEDOR.SheetMode.Glyph, 1);
     
         project.SaveProject();
         project.SaveProjectToMyWorlds();

@@ -136,6 +136,7 @@ public class Jump : MonoBehaviour
             {
                 gravityScale = 1f;
             }
+            mGravity.GravityScale = gravityScale;
 
             // play the animation
             animator.Play(jumpVariables[currentJumpCount].Animation,

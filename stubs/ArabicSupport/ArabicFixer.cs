@@ -61,7 +61,7 @@ namespace ArabicSupport
                     letter++;
                     continue;
                 }
-                bool joinsNext = JoinsForward(c) && c != '\u0640' && IsLetter(next);
+                bool joinsNext = JoinsForward(c) && c != '\u0640' && IsLetter(next) && next != '\u0621';
                 int offset = joinsPrevious ? (joinsNext ? 3 : 1) : (joinsNext ? 2 : 0);
                 result.Append((char)(isolated[c] + offset));
             }

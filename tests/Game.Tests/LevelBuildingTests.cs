@@ -103,6 +103,15 @@ public class LevelBuildingTests : Scene
     }
 
     [Fact]
+    public void SheetAddedToAReopenedProjectIsBuilt()
+    {
+        OBTEDORProject project = OBTEDORProject.ProjectWithID(OBTEDORProject.EmptyProject().ProjectID());
+        int id = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp).sheetID();
+        project.PositionGlyphSheet(id, 0, 0);
+        Assert.Equal(Tile.Ground_LeftCap, project.SheetWithID(id).TileAtColumnRow(0, 4));
+    }
+
+    [Fact]
     public void EditedGlyphsRebuildThePlacedSheet()
     {
         OBTEDORProject project = OBTEDORProject.EmptyProject();
@@ -128,6 +137,8 @@ public class LevelBuildingTests : Scene
         int id = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp).sheetID();
         Assert.True(project.setSheetMode(SheetMode.Glyph));
         Assert.Equal(Top | Bottom | Left, project.glyphBlockAt(id, 0, 4));
+        project.SaveProject();
+        Assert.Equal(Top | Bottom | Left, OBTEDORProject.ProjectWithID(project.ProjectID()).glyphBlockAt(id, 0, 4));
         Assert.False(project.setSheetMode(SheetMode.Glyph));
         Assert.True(project.setSheetMode(SheetMode.Stamp));
         Assert.Equal(GroundStamp, project.glyphBlockAt(id, 0, 4) & 4080);

@@ -129,6 +129,8 @@ public class PlayTests : Scene
         Assert.Equal(2, jump.CurrentJumpCount);
         jump.JumpRelease();
         Assert.Equal(0, body.CurrentVelocity.y);
+        Host.RunFrames(2);
+        Assert.Equal(-0.3f, body.CurrentVelocity.y, 3);
 
         RunUntil(() => Has(player, StateFlags.OnGround) && !Has(player, StateFlags.Jumping));
         Host.RunFrame();

@@ -162,6 +162,7 @@ public class ProjectTests : Scene
         Assert.False(reopened.isEmpty());
         Assert.True(reopened.ModifyGlyphSheetWithID(unpositioned, s => s.grid().stampInsideBlockAt(0, 0, GroundStamp)));
         Assert.True(new OBTEDORProject(false).isEmpty());
+        Assert.True(OBTEDORProject.ProjectWithID(OBTEDORProject.EmptyProject().ProjectID()).isEmpty());
     }
 
     [Fact]
@@ -184,7 +185,8 @@ public class ProjectTests : Scene
         Assert.Equal("published", read.worldStatus);
         Assert.Equal("004-001", read.CharacterString());
         Assert.True(read.deniedByModeration);
-        Assert.Equal(project.ProjectID(), OBTEDORProject.TitleForProjectID(project.ProjectID()));
+        Assert.Equal("Caves", OBTEDORProject.TitleForProjectID(project.ProjectID()));
+        Assert.Equal("no-meta", OBTEDORProject.TitleForProjectID("no-meta"));
         Assert.True(project.SetWorldTitle("Later"));
         Assert.Equal("Later", project.worldTitle());
         Assert.Equal("Caves", OBTEDORProject.MetaDataForProjectID(project.ProjectID()).worldTitle);
@@ -261,5 +263,10 @@ public class ProjectTests : Scene
         Assert.Contains("test-project", OBTEDORProject.MyLocalProjectIDs());
         OBTEDORProject reopened = OBTEDORProject.ProjectWithID("test-project");
         Assert.Equal(1, reopened.numberOfPositionedSheets());
+        Assert.Equal(Present.PRESENT, reopened.SheetWithID(1).stillFeatures.wavingSnail.present);
+        Assert.Equal(new GridLocation(3, 3), reopened.SheetWithID(1).stillFeatures.wavingSnail.location);
+        int grids = 0;
+        reopened.EnumerateAllGlyphSheets(gs => grids += gs.grid().columns());
+        Assert.Equal(20, grids);
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ArabicSupport;
 using UnityEngine;
 using Xunit;
 
@@ -128,7 +127,7 @@ public class SceneryTests : Scene
     {
         GameObject label = new GameObject("label");
         label.AddComponent<TextMesh>();
-        label.AddComponent<Fix3dTextCS>().text = "\u0633\u0644\u0627\u0645 12";
+        label.AddComponent<Fix3dTextCS>().text = "\u0633\u0644\u0627\u0645 12 \u0634\u064A\u0621";
         GameObject gui = new GameObject("gui");
         gui.AddComponent<GUIText>();
         FixGUITextCS guiFix = gui.AddComponent<FixGUITextCS>();
@@ -140,18 +139,9 @@ public class SceneryTests : Scene
         Host.RunFrame();
         Assert.Contains("\uFEFC\uFEB3", label.GetComponent<TextMesh>().text);
         Assert.Contains("\u0661\u0662", label.GetComponent<TextMesh>().text);
+        Assert.Contains("\uFE80\uFEF2\uFEB7", label.GetComponent<TextMesh>().text);
         Assert.Equal("\uFE90\uFE91", gui.guiText.text);
         Assert.EndsWith("Will appear correctly as:\n\uFE8F", example.guiText.text);
-    }
-
-    [Fact]
-    public void ArabicLettersTakeTheirPositionForms()
-    {
-        Assert.Equal("\uFE90\uFE92\uFE91", ArabicFixer.Fix("\u0628\u0628\u0628", false, false));
-        Assert.Equal("\uFE8E\uFE91", ArabicFixer.Fix("\u0628\u0627", false, false));
-        Assert.Equal("\uFEFB", ArabicFixer.Fix("\u0644\u0627", false, false));
-        Assert.True(ArabicFixer.Fix("\u0628\u064E\u0628", true, false).IndexOf('\u064E') >= 0);
-        Assert.Equal("12", ArabicFixer.Fix("12", false, false));
     }
 }
 

@@ -83,6 +83,7 @@ namespace OBTEDOR
                 {
                     grid_ = newGlyphs;
                     sheetMode_ = newMode;
+                    Save();
                     return true;
                 }
             }

@@ -317,6 +317,7 @@ namespace OBTEDOR
 						sheetID
 					);
 					
+					sheet.SetSaveDelegate(worldSaveDelegate);
 					if(sheetMode != sheetMode_)
 					{
 						sheet.setSheetMode(sheetMode_);
