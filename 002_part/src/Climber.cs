@@ -114,6 +114,7 @@ public class Climber : MonoBehaviour
 
         // While climbing the up arrow stays hidden with its collider off; Update turns them back
         // on only when not climbing.
+        HideUpArrow();
         upArrow.collider.enabled = false;
 
         ShowDownArrow();

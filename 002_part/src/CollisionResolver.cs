@@ -229,10 +229,10 @@ public class CollisionResolver : MonoBehaviour
 				// else if the collider is "up"/vertical //
 				else 
 				{
-					// A ceiling hit ends the jump. Clearing Jumping and setting Falling makes the
-					// next frame probe the floor instead.
+					// A ceiling hit ends the jump or the knockback's rise. Clearing Jumping and
+					// KnockedBack and setting Falling makes the next frame probe the floor instead.
 					mStates.Remove(StateFlags.Jumping);
-					mStates.Remove(StateFlags.Stunned);
+					mStates.Remove(StateFlags.KnockedBack);
 					mStates.Add(StateFlags.Falling);
 					
 					//calls the fix vertical position method then passes in the rayCollider1's collider because the player is hitting upward //
@@ -257,7 +257,7 @@ public class CollisionResolver : MonoBehaviour
 				else 
 				{
 					mStates.Remove(StateFlags.Jumping);
-					mStates.Remove(StateFlags.Stunned);
+					mStates.Remove(StateFlags.KnockedBack);
 					mStates.Add(StateFlags.Falling);
 					
 					//calls the fix vertical position method then passes in the rayCollider2's collider because the player is hitting upward //
@@ -278,7 +278,7 @@ public class CollisionResolver : MonoBehaviour
 				else 
 				{	
 					mStates.Remove(StateFlags.Jumping);
-					mStates.Remove(StateFlags.Stunned);
+					mStates.Remove(StateFlags.KnockedBack);
 					mStates.Add(StateFlags.Falling);
 				}
 
@@ -300,7 +300,7 @@ public class CollisionResolver : MonoBehaviour
 			else 
 			{
 				mStates.Remove(StateFlags.Jumping);
-				mStates.Remove(StateFlags.Stunned);
+				mStates.Remove(StateFlags.KnockedBack);
 				mStates.Add(StateFlags.Falling);
 			}
 
@@ -321,7 +321,7 @@ public class CollisionResolver : MonoBehaviour
 			else 
 			{
 				mStates.Remove(StateFlags.Jumping);
-				mStates.Remove(StateFlags.Stunned);
+				mStates.Remove(StateFlags.KnockedBack);
 				mStates.Add(StateFlags.Falling);
 			}
 			

@@ -53,8 +53,8 @@ public class MovementParticleControl : MonoBehaviour
 		 		isActive = true;
 				mParticleSystem.enableEmission = true;
 				// Particle rotation is the negative of the object angle so particles keep the
-				// heading of the movement.
-				mParticleSystem.startRotation = -FindAngleBetweenVectors(mTransform.CurrentVelocity);
+				// heading of the movement; startRotation takes radians.
+				mParticleSystem.startRotation = -FindAngleBetweenVectors(mTransform.CurrentVelocity) * Mathf.Deg2Rad;
 				particleObj.eulerAngles = new Vector3(0,0,FindAngleBetweenVectors(mTransform.CurrentVelocity));
 			}
 			else

@@ -57,11 +57,14 @@ public class ProceduralBushGeneration : MonoBehaviour
 				if(p.Prefab == null)
 				{
 					// A fixed step after an empty roll keeps the loop advancing. If Padding.x is 0
-					// or less, the loop never ends.
+					// or less it cannot, so the walk ends.
+					if(Padding.x <= 0) break;
 					curr += Padding.x;
 				}
 				else
 				{
+					// With no padding above 0 a placed bush cannot move the walk on either.
+					if(Mathf.Max(Padding.x, Padding.y) <= 0) break;
 					curr += Random.Range(Padding.x, Padding.y);
 				}
 				isFirst = false;

@@ -51,11 +51,14 @@ public class ProceduralRockGenerator : MonoBehaviour
 				ProceduralPrefab p = Randomize(root, end, v, isFirst);
 				if(p.Prefab == null)
 				{
-					// With Padding.x at 0 or less, an empty roll would repeat forever.
+					// With Padding.x at 0 or less, an empty roll would repeat forever, so the walk ends.
+					if(Padding.x <= 0) break;
 					curr += Padding.x;
 				}
 				else
 				{
+					// With no padding above 0 a placed rock cannot move the walk on either.
+					if(Mathf.Max(Padding.x, Padding.y) <= 0) break;
 					curr += Random.Range(Padding.x, Padding.y);
 				}
 				isFirst = false;

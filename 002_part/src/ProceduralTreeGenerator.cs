@@ -39,11 +39,14 @@ public class ProceduralTreeGenerator : MonoBehaviour
 				GameObject randTree = RandomizeTree(root, new Vector2(curr, bounds.z));
 				if(randTree == null)
 				{
-					// The loop only advances here if Padding.x is greater than 0.
+					// The loop only advances here if Padding.x is greater than 0; else the walk ends.
+					if(Padding.x <= 0) break;
 					curr += Padding.x;
 					continue;
 				}
 
+				// With no padding above 0 a placed tree cannot move the walk on either.
+				if(Mathf.Max(Padding.x, Padding.y) <= 0) break;
 				curr += Random.Range(Padding.x, Padding.y);
 			}
 		}

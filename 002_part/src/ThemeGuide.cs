@@ -24,7 +24,7 @@ public class ThemeGuide : ScriptableObject
 	}
 
 	/// <summary>
-	/// The list is not cleared after destroying, so it keeps references to the destroyed objects.
+	/// Destroys every spawned object and empties the list.
 	/// </summary>
 	public void RemoveCurrentTheme()
 	{
@@ -32,6 +32,7 @@ public class ThemeGuide : ScriptableObject
 		{
 			Destroy(objects[i]);
 		}
+		objects.Clear();
 	}
 
 	void SetTerrainTheme(Theme theme, Variant variant, TileClassification classification, Vector3 position)

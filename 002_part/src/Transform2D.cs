@@ -38,7 +38,8 @@ public class Transform2D : MonoBehaviour
 		mCollisionResolver = GetComponent<CollisionResolver>();
 		mState = GetComponent<States>();
 		animator = GetComponentInChildren<AEAnimationControllerTk2d>();
-		animator.returnToDefault = false;
+		if(animator != null)
+			animator.returnToDefault = false;
 	}
 
 	public void Start() 

@@ -172,6 +172,15 @@ public class PlayTests : Scene
         RunUntil(() => !Has(player, StateFlags.Stunned));
         RunUntil(() => !Has(player, StateFlags.KnockedBack));
         Assert.True(Has(player, StateFlags.OnGround));
+
+        // Knocked up into a ceiling: the stun runs on, and the body falls back to the ground.
+        Box("ceiling", "Ground", new Vector3(0, 4, 0), new Vector2(40, 1));
+        player.GetComponent<Health>().TakeDamage(new DamageEventArgs { AttackDirection = 1, VerticalVelocity = 5, StunDuration = 0.5f });
+        RunUntil(() => player.transform.position.y > 2.4f);
+        Host.RunFrames(2);
+        Assert.True(Has(player, StateFlags.Stunned));
+        RunUntil(() => Has(player, StateFlags.OnGround));
+        Assert.Equal(1.575f, player.transform.position.y, 3);
     }
 
     [Fact]
@@ -257,7 +266,7 @@ public class PlayTests : Scene
         Host.RunFrames(2);
         Assert.True(particles.enableEmission);
         Assert.Equal(270f, trail.transform.eulerAngles.z, 2);
-        Assert.Equal(-270f, particles.startRotation, 2);
+        Assert.Equal(-270f * Mathf.Deg2Rad, particles.startRotation, 4);
 
         GameObject still = new GameObject("still");
         still.SetActive(false);

@@ -88,6 +88,11 @@ public class SceneryTests : Scene
         trees.WorldAssociation = Theme.Forest;
         trees.Generate();
         Assert.Equal(new float[] { 0, 4 }, GameObject.Find("Procedural Generated Trees - Forest").transform.children().Select(t => t.position.x).OrderBy(x => x).ToArray());
+
+        // A tool left at its defaults (no prefabs, no padding) ends its walk.
+        ProceduralBushGeneration idle = new GameObject("idle tool").AddComponent<ProceduralBushGeneration>();
+        idle.WorldAssociation = Theme.Forest;
+        Assert.True(System.Threading.Tasks.Task.Run(() => idle.Generate()).Wait(5000));
     }
 
     [Fact]
