@@ -9,7 +9,7 @@ public static class DictionaryExtensions
       throw new ArgumentNullException("dictionary");
 
     foreach (KeyValuePair<TKey, TValue> kvp in dictionary)
-      if (value.Equals(kvp.Value))
+      if (EqualityComparer<TValue>.Default.Equals(value, kvp.Value))
         return kvp.Key;
 
     return default(TKey);

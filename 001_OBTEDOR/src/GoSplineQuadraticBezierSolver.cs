@@ -35,8 +35,10 @@ public class GoSplineQuadraticBezierSolver : AbstractGoSplineSolver
 			float inv4a = 0.25f / a;
 			float logFactor = ac4mbb / ( 8 * Mathf.Pow( a, 1.5f ) );
 
-			quadBezierLength = inv4a * ( ap2b * Mathf.Sqrt( apbpc ) - b * Mathf.Sqrt( c ) ) +
-				logFactor * ( Mathf.Log( 2 * Mathf.Sqrt( a * apbpc ) + ap2b ) - Mathf.Log( 2 * Mathf.Sqrt( a * c ) + b ) );
+			quadBezierLength = inv4a * ( ap2b * Mathf.Sqrt( apbpc ) - b * Mathf.Sqrt( c ) );
+			// Collinear points give a zero factor, and the logarithm may then be of zero.
+			if( logFactor != 0 )
+				quadBezierLength += logFactor * ( Mathf.Log( 2 * Mathf.Sqrt( a * apbpc ) + ap2b ) - Mathf.Log( 2 * Mathf.Sqrt( a * c ) + b ) );
 		}
 		else
 		{

@@ -155,11 +155,11 @@ public class OBTEDORNativeInterface : MonoBehaviour
 			// shortcut for the editor rather than a separate class for the interface
 			glyphCaptureCallback = callback;
 			
-			// Invoke needs a live component. Creating one with new does not attach it to any
-			// GameObject, so normally the instance comes from Awake.
+			// Invoke needs a live component. Normally the instance comes from Awake; with none in
+			// the scene one is added to a new GameObject, whose Awake sets it.
 			if (currentInstance == null)
 			{
-				currentInstance = new OBTEDORNativeInterface();
+				new GameObject("OBTEDORNativeInterface").AddComponent<OBTEDORNativeInterface>();
 			}
 			
 			currentInstance.Invoke("FAKE_glyphCaptureCompleted", 1.0f);
@@ -176,10 +176,11 @@ public class OBTEDORNativeInterface : MonoBehaviour
 	{
 		if (glyphCaptureCallback != null)
 		{
-			// The callback is cleared after it runs, so a second completion call does nothing.
-			glyphCaptureCallback(rawGlyphGrid);
-			
+			// The callback is cleared before it runs, so a second completion call does nothing
+			// and a capture started from inside it keeps its own callback.
+			CapturedGlyphCallback callback = glyphCaptureCallback;
 			glyphCaptureCallback = null;
+			callback(rawGlyphGrid);
 		}
 	}
 	

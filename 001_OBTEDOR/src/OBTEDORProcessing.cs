@@ -1518,7 +1518,7 @@ public class OBTEDORProcessing
 														}
 														break;
 													}
-													else if (ground[i + r*columns] == 2 || ground[i + r*columns] == 0)
+													else if (ground[i + r*columns] == 2)
 														break;
 												}
 												break;

@@ -17,9 +17,8 @@ public class PPFileUpload : MonoBehaviour
 
     foreach (KeyValuePair<string, string> f in files)
     {
-      // instantiate the md5 cryptography object to get a hash out of the api key
-      string apikey = PPUtil.CalculateMD5Hash("YOUR_API_KEY");
-      string uploadURI = "http://api.levelbuilder.example/v1/" + apikey + "/uploadimages";
+      // the address carries an md5 hash of the api key, both from the settings
+      string uploadURI = PPUtil.apiURL("/uploadimages");
 
       string fileParameterName = f.Key;
       string contentType = "application/octet-stream";
@@ -36,7 +35,7 @@ public class PPFileUpload : MonoBehaviour
       request2.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
       // associate the predefined headers
       System.Collections.Specialized.NameValueCollection nvc = new System.Collections.Specialized.NameValueCollection();
-      nvc.Add("Accepts-Language", "en-us,en;q=0.5");
+      nvc.Add("Accept-Language", "en-us,en;q=0.5");
       request2.Headers.Add(nvc);
 
       request2.ContentType = "multipart/form-data; boundary=" + boundry;
@@ -77,13 +76,24 @@ public class PPFileUpload : MonoBehaviour
 
       // grab the file and push it over stream
       FileStream fileStream = new FileStream(f.Value, FileMode.Open, FileAccess.Read);
-      byte[] dataBytes = new byte[4096];
-      int bytes = 0;
-      while ((bytes = fileStream.Read(dataBytes, 0, dataBytes.Length)) != 0)
+      try
       {
-        requeststream.Write(dataBytes, 0, bytes);
+        byte[] dataBytes = new byte[4096];
+        int bytes = 0;
+        while ((bytes = fileStream.Read(dataBytes, 0, dataBytes.Length)) != 0)
+        {
+          requeststream.Write(dataBytes, 0, bytes);
+        }
       }
-      fileStream.Close();
+      catch
+      {
+        requeststream.Close();
+        throw;
+      }
+      finally
+      {
+        fileStream.Close();
+      }
 
       // push the end boundary
       byte[] trailer = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundry + "--\r\n");
@@ -114,6 +124,8 @@ public class PPFileUpload : MonoBehaviour
           response2.Close();
           response2 = null;
         }
+        // a failed upload gives no world; the later files are not sent without it
+        return "none";
       }
       finally
       {

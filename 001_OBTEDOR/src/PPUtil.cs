@@ -37,6 +37,16 @@ public class PPUtil : MonoBehaviour
     return sb;
   }
 
+  /// <summary>
+  /// The server's address and key are settings (OBTEDOR_API_URL, OBTEDOR_API_KEY), not code; the
+  /// address defaults to the server over HTTPS.
+  /// </summary>
+  public static string apiURL(string path)
+  {
+    string apikey = CalculateMD5Hash(Environment.GetEnvironmentVariable("OBTEDOR_API_KEY") ?? "YOUR_API_KEY");
+    return (Environment.GetEnvironmentVariable("OBTEDOR_API_URL") ?? "https://api.levelbuilder.example/v1/") + apikey + path;
+  }
+
   public static int getTimestamp()
   {
     return ((int)System.DateTime.Today.Subtract (new System.DateTime(1970, 1, 1)).TotalSeconds - 7493) + 21600;
@@ -68,7 +78,7 @@ public class PPUtil : MonoBehaviour
           break;
 
         case ("loadlevel"):
-          loadLevel(fragments[3]);          
+          StartCoroutine(loadLevel(fragments[3]));
           break;
       }
   }
@@ -87,8 +97,7 @@ public class PPUtil : MonoBehaviour
 
   private bool hasAPIServer()
   {   
-    string apikey = PPUtil.CalculateMD5Hash("YOUR_API_KEY");
-    string request = "http://api.levelbuilder.example/v1/" + apikey + "/users?limit=1";
+    string request = apiURL("/users?limit=1");
 
     try
     {
@@ -112,15 +121,22 @@ public class PPUtil : MonoBehaviour
     }
   }
 
-  private void loadLevel(string levelID)
+  private IEnumerator loadLevel(string levelID)
   {
     if(!hasInternet())
     {
       Application.LoadLevel("TitleScreen");
-      return;
+      yield break;
     }
 
-    if(hasAPIServer())
+    // The server is asked off the main thread, so a slow server does not freeze the game.
+    System.Threading.Tasks.Task<bool> serverCheck = System.Threading.Tasks.Task.Run(() => hasAPIServer());
+    while(!serverCheck.IsCompleted)
+    {
+      yield return null;
+    }
+
+    if(serverCheck.Result)
     {
       PlayerPrefs.SetString("loadLevel", levelID);
       PlayerPrefs.Save();

@@ -1,6 +1,6 @@
-// Stand-in for the game's web server (http://api.levelbuilder.example/v1/<token>/...), on 127.0.0.1.
-// A run reaches it through the ordinary proxy setting (http_proxy=http://127.0.0.1:PORT), so it takes
-// requests whose line carries the absolute URL. GET .../users?limit=1 answers 200. POST
+// Stand-in for the game's web server (https://api.levelbuilder.example/v1/<token>/...), on 127.0.0.1.
+// A run reaches it through the OBTEDOR_API_URL setting (http://127.0.0.1:PORT/v1/); a request line
+// that carries the absolute URL, as through a proxy, is taken too. GET .../users?limit=1 answers 200. POST
 // .../uploadimages (multipart: userID, projectID, optional worldID, one file) stores the file under
 // <data folder>/<world ID>/ and answers with the world ID: the one sent, or a new one without dashes.
 // The token is not checked.

@@ -54,6 +54,7 @@ public class LevelBuildingTests : Scene
         new OBTEDORProject(false).CaptureSheetGrid(default(SheetType), grid => captured = grid);
         bridge.HANU__glyphCaptureCompleted(Convert.ToBase64String(new byte[] { 1 }));
         Assert.Null(captured);
+        Assert.True(GlyphGrid.gridFromBytes(new byte[] { 1 }).isInvalid());
     }
 
     [Fact]
@@ -71,6 +72,10 @@ public class LevelBuildingTests : Scene
         int unpositioned = 0;
         project.EnumerateUnpositionedSheets(s => unpositioned++);
         Assert.Equal(1, unpositioned);
+        // A 6x5 sheet at (-1,-1) covers columns -1 to 4 and rows -1 to 3.
+        Assert.True(sheet.containsLocation(new GridLocation(4, 3)));
+        Assert.False(sheet.containsLocation(new GridLocation(5, 3)));
+        Assert.False(sheet.containsLocation(new GridLocation(4, 4)));
     }
 
     [Fact]
@@ -109,6 +114,29 @@ public class LevelBuildingTests : Scene
         int id = project.CreateSheetFromGrid(GroundStrip(), SheetMode.Stamp).sheetID();
         project.PositionGlyphSheet(id, 0, 0);
         Assert.Equal(Tile.Ground_LeftCap, project.SheetWithID(id).TileAtColumnRow(0, 4));
+
+        // A placed sheet whose glyph file is gone still moves, and the mode still switches.
+        project.SaveProject();
+        File.Delete(Worlds + project.ProjectID() + "/" + id + ".ppgsheet");
+        OBTEDORProject reopened = OBTEDORProject.ProjectWithID(project.ProjectID());
+        reopened.PositionGlyphSheet(id, 20, 0);
+        Assert.Equal(20, reopened.SheetWithID(id).origin.row);
+        reopened.setSheetMode(SheetMode.Glyph);
+    }
+
+    [Fact]
+    public void SheetsOfOtherHeightsAboveAndBelowAreNeighbours()
+    {
+        OBTEDORProject project = OBTEDORProject.EmptyProject();
+        int lower = project.CreateSheetFromGrid(new GlyphGrid(20, 20), SheetMode.Stamp).sheetID();
+        int upper = project.CreateSheetFromGrid(new GlyphGrid(20, 10), SheetMode.Stamp).sheetID();
+        project.PositionGlyphSheet(lower, 20, 0);
+        project.PositionGlyphSheet(upper, 10, 0);
+        int found = -1;
+        project.EnumerateSheetsNeighboringSheet(project.SheetWithID(lower), (ref Sheet s) => found = s.sheetID);
+        Assert.Equal(upper, found);
+        project.EnumerateSheetsNeighboringSheet(project.SheetWithID(upper), (ref Sheet s) => found = s.sheetID);
+        Assert.Equal(lower, found);
     }
 
     [Fact]

@@ -20,6 +20,7 @@ public abstract class Scene : IDisposable
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataFolder);
         Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
         Environment.SetEnvironmentVariable("OBTEDOR_GLYPH_GRID_FILE", null);
+        Environment.SetEnvironmentVariable("OBTEDOR_API_URL", null);
         // The world lists are cached statically: point them at the new folder.
         OBTEDORProject.DownloadedWorldIDs();
         OBTEDORProject.MyLocalPublishedWorlds();

@@ -64,8 +64,7 @@ public class ServicesTests : Scene
     public void UploadPublishesTheProjectAsAWorld()
     {
         ApiServer server = new ApiServer(0, Path.Combine(dataFolder, "server"));
-        IWebProxy old = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+        ServerAt(server.Port);
         try
         {
             OBTEDORProject project = OBTEDORProject.EmptyProject();
@@ -87,7 +86,6 @@ public class ServicesTests : Scene
         }
         finally
         {
-            WebRequest.DefaultWebProxy = old;
             server.Stop();
         }
     }
@@ -96,17 +94,18 @@ public class ServicesTests : Scene
     public void UploadWithNoServerGivesNone()
     {
         ApiServer server = new ApiServer(0, dataFolder);
-        int port = server.Port;
+        ServerAt(server.Port);
         server.Stop();
-        IWebProxy old = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-        try
-        {
-            string file = Path.Combine(dataFolder, "a.png");
-            File.WriteAllText(file, "x");
-            Assert.Equal("none", PPFileUpload.uploadFile(new Dictionary<string, string> { { "f", file } }, "p", "u"));
-        }
-        finally { WebRequest.DefaultWebProxy = old; }
+        string file = Path.Combine(dataFolder, "a.png");
+        File.WriteAllText(file, "x");
+        Dictionary<string, string> files = new Dictionary<string, string> { { "f", file } };
+        Assert.Equal("none", PPFileUpload.uploadFile(files, "p", "u"));
+
+        // The first file is taken, the second refused: the upload as a whole has failed.
+        files.Add("g", file);
+        HttpListener refusing = Answering(200, 500);
+        Assert.Equal("none", PPFileUpload.uploadFile(files, "p", "u"));
+        refusing.Stop();
     }
 
     [Fact]
@@ -115,17 +114,16 @@ public class ServicesTests : Scene
         GameObject go = new GameObject("util");
         go.AddComponent<PPUtil>();
         ApiServer server = new ApiServer(0, dataFolder);
-        IWebProxy old = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+        ServerAt(server.Port);
         try
         {
             go.SendMessage("urlHandler", "levelbuilder://loadlevel/w42");
+            RunUntil(() => Application.loadedLevelName == "Arcade");
             Assert.Equal("w42", PlayerPrefs.GetString("loadLevel"));
-            Assert.Equal("Arcade", Application.loadedLevelName);
 
             server.Stop();
             go.SendMessage("urlHandler", "levelbuilder://loadlevel/w43");
-            Assert.Equal("TitleScreen", Application.loadedLevelName);
+            RunUntil(() => Application.loadedLevelName == "TitleScreen");
             Assert.Equal("w42", PlayerPrefs.GetString("loadLevel"));
 
             Environment.SetEnvironmentVariable("UNITY_INTERNET_REACHABILITY", "NotReachable");
@@ -138,9 +136,53 @@ public class ServicesTests : Scene
         finally
         {
             Environment.SetEnvironmentVariable("UNITY_INTERNET_REACHABILITY", null);
-            WebRequest.DefaultWebProxy = old;
             server.Stop();
         }
+
+        // A server that takes the request and does not answer: the frames go on meanwhile.
+        HttpListener silent = Answering();
+        Application.LoadLevel("Arcade");
+        Assert.True(System.Threading.Tasks.Task.Run(() => go.SendMessage("urlHandler", "levelbuilder://loadlevel/w46")).Wait(2000));
+        Host.RunFrames(2);
+        Assert.Equal("Arcade", Application.loadedLevelName);
+        silent.Stop();
+    }
+
+    /// <summary>Points the game's server address at this machine.</summary>
+    static void ServerAt(int port)
+    {
+        Environment.SetEnvironmentVariable("OBTEDOR_API_URL", "http://127.0.0.1:" + port + "/v1/");
+    }
+
+    /// <summary>A server on this machine that answers its requests in turn with these statuses.</summary>
+    static HttpListener Answering(params int[] statuses)
+    {
+        System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        HttpListener listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        ServerAt(port);
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            foreach (int status in statuses)
+            {
+                HttpListenerContext context = listener.GetContext();
+                context.Request.InputStream.CopyTo(Stream.Null);
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(new byte[] { (byte)'w', (byte)'1' }, 0, 2);
+                context.Response.Close();
+            }
+        });
+        return listener;
+    }
+
+    static void RunUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++) { Host.RunFrame(); System.Threading.Thread.Sleep(2); }
+        Assert.True(done());
     }
 
     [Fact]
@@ -229,8 +271,18 @@ public class ServicesTests : Scene
         Assert.Equal(new Vector3(2, 2), quad.getPoint(0.5f));
         Assert.Equal(new Vector3(4, 0), quad.getPoint(1));
 
+        // Collinear points: the control beyond the middle, and the control on the start.
+        Assert.Equal(4f, new QuadLength().Of(new Vector3(0, 0), new Vector3(3, 0), new Vector3(4, 0)), 3);
+        Assert.Equal(4f, new QuadLength().Of(new Vector3(0, 0), new Vector3(0, 0), new Vector3(4, 0)), 3);
+
         Color before = Gizmos.color;
         catmull.drawGizmos(); cubic.drawGizmos(); quad.drawGizmos();
         Assert.Equal(before, Gizmos.color);
+    }
+
+    class QuadLength : GoSplineQuadraticBezierSolver
+    {
+        public QuadLength() : base(null) { }
+        public float Of(Vector3 start, Vector3 control, Vector3 end) { return quadBezierLength(start, control, end); }
     }
 }

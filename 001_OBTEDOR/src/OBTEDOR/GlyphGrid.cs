@@ -185,9 +185,10 @@ namespace OBTEDOR {
             return new GlyphGrid(ref reader);
         }
 
-        // useful for clean-up after loading a series of stamp sheets
+        // useful for clean-up after loading a series of stamp sheets; a grid that could not be
+        // read has -1 for its sizes
         public bool isInvalid () {
-            return _columns == 0 || _rows == 0;
+            return _columns <= 0 || _rows <= 0;
         }
 
         public int columns () {

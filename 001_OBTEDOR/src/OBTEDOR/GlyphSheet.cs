@@ -31,9 +31,14 @@ namespace OBTEDOR
 		{
 			BinaryReader reader = new BinaryReader(File.OpenRead(filePath));
 
-			loadData(ref reader);
-
-			reader.Close();
+			try
+			{
+				loadData(ref reader);
+			}
+			finally
+			{
+				reader.Close();
+			}
 		}
 
 		public GlyphSheet(GlyphGrid grid, SheetMode sheetMode, int sheetID)
@@ -93,12 +98,12 @@ namespace OBTEDOR
 
         public bool containsLocation(GridLocation location)
         {
-            // Both upper bounds are inclusive. A 3-column sheet at column 2 therefore matches
-            // columns 2 through 5, one more than GlyphSheetPlacement.ContainsLocation accepts.
+            // Both upper bounds are exclusive, as in GlyphSheetPlacement.ContainsLocation. A
+            // 3-column sheet at column 2 matches columns 2 through 4.
             if(	origin_.column <= location.column &&
-				location.column <= (origin_.column + grid_.columns()) &&
+				location.column < (origin_.column + grid_.columns()) &&
 				origin_.row <= location.row &&
-				location.row <= (origin_.row + grid_.rows())
+				location.row < (origin_.row + grid_.rows())
 				)
             {
                 return true;

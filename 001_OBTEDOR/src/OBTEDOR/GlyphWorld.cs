@@ -120,7 +120,7 @@ namespace OBTEDOR
                 GlyphSheetPlacement sheetToModify = sheets.Find(delegate(GlyphSheetPlacement t) {
                     return t.sheetID() == sheetID;
                 });
-                if(sheetToModify != null)
+                if(sheetToModify != null && sheetToModify.sheet() != null)
                 {
                     action(sheetToModify.sheet());
                     sheetToModify.sheet().Save();
@@ -204,8 +204,10 @@ namespace OBTEDOR
 			foreach (GlyphSheetPlacement sheetPlacement in sheets)
 			{
 				// Every sheet is converted even after one has reported a change, because
-				// setSheetMode is called before the || operator.
-				changed = sheetPlacement.sheet().setSheetMode(newMode) || changed;
+				// setSheetMode is called before the || operator. A sheet that could not be
+				// loaded is skipped.
+				if(sheetPlacement.sheet() != null)
+					changed = sheetPlacement.sheet().setSheetMode(newMode) || changed;
 			}
 			
 			SaveWorld();
@@ -301,7 +303,7 @@ namespace OBTEDOR
 					
 					// Incoming glyphs in another mode are converted to the world mode, so all
 					// sheets share it.
-					if(sheetMode != sheetMode_)
+					if(sheetMode != sheetMode_ && sheets[i].sheet() != null)
 					{
 						sheets[i].sheet().setSheetMode(sheetMode_);
 						changed = true;
@@ -464,6 +466,12 @@ namespace OBTEDOR
                 if(_sheetNeedsLoading)
                 {
                     LoadSheet();
+                }
+                // A sheet whose file could not be loaded moves by its placement record alone.
+                if(_sheet == null)
+                {
+                    _origin = anOrigin;
+                    return;
                 }
                 _sheet.setOrigin(anOrigin);
                 _origin = _sheet.origin();

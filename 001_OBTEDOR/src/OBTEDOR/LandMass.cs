@@ -780,15 +780,15 @@ namespace OBTEDOR
                         case (Tile.Spike_TopCap):{ break;}
 
                         case (Tile.Spike_TopLeft):
-                        case (Tile.Spike_Left):
                         case (Tile.Spike_LeftCap):{ splitRight = true; break;}
+                        case (Tile.Spike_Left):{ splitRight = true; splitBottom = true; break;}
                             
                         case (Tile.Spike_Center):
                         case (Tile.Spike_Bottom):{ splitBottom = true; splitLeft = true; splitRight = true; break;}
                             
                         case (Tile.Spike_TopRight):
-                        case (Tile.Spike_Right):
                         case (Tile.Spike_RightCap):{ splitLeft = true; break;}
+                        case (Tile.Spike_Right):{ splitLeft = true; splitBottom = true; break;}
                             
                         case (Tile.Spike_BottomCap):
                         case (Tile.Spike_Vertical):{ splitBottom = true; break;}

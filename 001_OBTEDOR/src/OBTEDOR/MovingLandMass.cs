@@ -41,10 +41,11 @@ namespace OBTEDOR
             tmp = (int)movementDirection;
             writer.Write (tmp);
             writer.Write (movementDistance);
+            bytesWritten += 16;
 
             // The land mass is written last, after the four integer fields, as the constructor
             // expects.
-            landMass.saveData (ref writer);
+            bytesWritten += landMass.saveData (ref writer);
 
             return bytesWritten;
         }

@@ -128,7 +128,6 @@ namespace OBTEDOR
 						// up with fewer sheets than the header lists.
 						try {
 							Sheet nuSheet = new Sheet (ref sheetReader);
-							sheetReader.Close ();
 							// The origin stored in the world file replaces whatever origin the
 							// sheet file held.
 							nuSheet.origin = origin;
@@ -138,6 +137,10 @@ namespace OBTEDOR
 							sheets.Add (nuSheet.sheetID, nuSheet);
 						} catch (Exception e) {
 							Debug.LogError (e.Message);
+						} finally {
+							if (sheetReader != null) {
+								sheetReader.Close ();
+							}
 						}
 					}
 				} else {
@@ -159,7 +162,7 @@ namespace OBTEDOR
 		/// portal links set; with empty true, only invalid locations and no links. No save delegate
 		/// is set either way.
 		/// </summary>
-		public World (bool empty)
+		public World (bool empty) : this ()
 		{ 
 			minimumCompatibleVersion = 5;
 			creatorVersion = 5;
@@ -346,8 +349,8 @@ namespace OBTEDOR
 		}
 
 	    /// <summary>
-	    /// Neighbours must touch an edge exactly and overlap along it by a margin of 20 cells; in
-	    /// the up case the sheet's own row count is used where the neighbour's is used elsewhere.
+	    /// Neighbours must touch an edge exactly and overlap along it by a margin of 20 cells; the
+	    /// upper of two sheets' row count decides whether they touch.
 	    /// </summary>
 	    public List<Sheet> getSheetsNeighboringSheet(Sheet sheet) {
 	        List<Sheet> aList = new List<Sheet>();
@@ -387,7 +390,7 @@ namespace OBTEDOR
 		                    }
 		                }
 		            }
-		            else if (aSheet.origin.row + sheet.size().rows == sheet.origin.row)
+		            else if (aSheet.origin.row + aSheet.size().rows == sheet.origin.row)
 		            {
 		                // up
 		                if (sheet.origin.column+20 - aSheet.size().columns <= aSheet.origin.column)
@@ -398,7 +401,7 @@ namespace OBTEDOR
 		                    }
 		                }
 		            }
-		            else if (aSheet.origin.row - aSheet.size().rows == sheet.origin.row)
+		            else if (aSheet.origin.row - sheet.size().rows == sheet.origin.row)
 		            {
 		                // down
 		                if (sheet.origin.column+20 - aSheet.size().columns <= aSheet.origin.column)
