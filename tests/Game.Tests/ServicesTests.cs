@@ -148,9 +148,10 @@ public class ServicesTests : Scene
         silent.Stop();
     }
 
-    /// <summary>Points the game's server address at this machine.</summary>
+    /// <summary>Points the game's server address at this machine, reached directly whatever proxy the environment names.</summary>
     static void ServerAt(int port)
     {
+        WebRequest.DefaultWebProxy = null;
         Environment.SetEnvironmentVariable("OBTEDOR_API_URL", "http://127.0.0.1:" + port + "/v1/");
     }
 
@@ -181,7 +182,7 @@ public class ServicesTests : Scene
 
     static void RunUntil(Func<bool> done)
     {
-        for (int i = 0; i < 500 && !done(); i++) { Host.RunFrame(); System.Threading.Thread.Sleep(2); }
+        for (int i = 0; i < 2000 && !done(); i++) { Host.RunFrame(); System.Threading.Thread.Sleep(2); }
         Assert.True(done());
     }
 

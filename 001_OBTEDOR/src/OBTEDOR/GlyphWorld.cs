@@ -539,15 +539,21 @@ namespace OBTEDOR
                     BinaryReader reader = worldSaveDelegate.readerForGlyphSheet(_sheetID);
                     if(reader != null)
                     {
-                        _sheet = new GlyphSheet(ref reader);
-                        if (_sheet != null)
+                        try
                         {
-                            _origin = _sheet.origin();
-                            _size = _sheet.size();
-                            _sheetNeedsLoading = false;
-                            _sheet.SetSaveDelegate(worldSaveDelegate);
+                            _sheet = new GlyphSheet(ref reader);
+                            if (_sheet != null)
+                            {
+                                _origin = _sheet.origin();
+                                _size = _sheet.size();
+                                _sheetNeedsLoading = false;
+                                _sheet.SetSaveDelegate(worldSaveDelegate);
+                            }
                         }
-                        reader.Close();
+                        finally
+                        {
+                            reader.Close();
+                        }
                     }
                 }
                 else
