@@ -1,4 +1,4 @@
-// Stand-in for the SimpleJSON library (JSONBinaryTag lives in 001_OBTEDOR/src): JSON.Parse and the
+// Stand-in for the SimpleJSON library (JSONBinaryTag lives in OBTEDOR/src): JSON.Parse and the
 // JSONNode members the game calls. A missing key reads as "" / 0 / false; malformed text throws
 // a FormatException (a SystemException).
 using System;

@@ -43,7 +43,7 @@ namespace UnityEngine
         }
 
         public static RuntimePlatform platform { get { return EnumSetting("UNITY_PLATFORM", RuntimePlatform.OSXEditor); } }
-        public static string dataPath { get { return Path.GetFullPath(Setting("UNITY_DATA_PATH", "001_OBTEDOR/Assets")); } }
+        public static string dataPath { get { return Path.GetFullPath(Setting("UNITY_DATA_PATH", "OBTEDOR/Assets")); } }
         public static string persistentDataPath { get { return Path.GetFullPath(Setting("UNITY_PERSISTENT_DATA_PATH", "PersistentData")); } }
         public static NetworkReachability internetReachability { get { return EnumSetting("UNITY_INTERNET_REACHABILITY", NetworkReachability.ReachableViaLocalAreaNetwork); } }
 

@@ -24,7 +24,7 @@ public abstract class Scene : IDisposable
         // The world lists are cached statically: point them at the new folder.
         OBTEDORProject.DownloadedWorldIDs();
         OBTEDORProject.MyLocalPublishedWorlds();
-        Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../001_OBTEDOR/Assets")));
+        Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../OBTEDOR/Assets")));
     }
 
     /// <summary>Runs the code and returns what it wrote to the console.</summary>
