@@ -5,9 +5,7 @@ using System.IO;
 public class OBTEDORProcessing
 {
 	/// <summary>
-	/// This is the spring launch distance used when no matching end marker is found. The spring
-	/// code below writes the literal 10 rather than this name, so changing one does not change the
-	/// other.
+	/// This is the spring launch distance used when no matching end marker is found.
 	/// </summary>
 	private const int DEFAULT_SPRING_LAUNCHER_DISTANCE = 10;
 
@@ -27,9 +25,7 @@ public class OBTEDORProcessing
 	private const int NEIGHBOR_BOTTOM_RIGHT = 128;
 
 	/// <summary>
-	/// These are the cell states kept in the int[] ground arrays. The passes below write the
-	/// literal numbers (0, 1, 2, 4, 8, 16) rather than these names, and printGround is the only
-	/// place that reads the names.
+	/// These are the cell states kept in the int[] ground arrays.
 	/// </summary>
 	private const int GROUND_UNKNOWN = 0;
 	private const int GROUND_AIR = 1;
@@ -64,9 +60,9 @@ public class OBTEDORProcessing
 	private const int BLOCK_CARAT_RIGHT = 208;
 	private const int BLOCK_CHECKPOINT = 224;
 	/// <summary>
-	/// The four stamp values sit at the top of the inside field. GROUND_STAMP equals 4080, so
-	/// (block &amp; 4080) == 4080 means "ground stamp". INSIDE and OUTLINED are the two field masks
-	/// under other names.
+	/// The four stamp values sit at the top of the inside field. GROUND_STAMP equals INSIDE, so
+	/// (block &amp; BLOCK_INSIDE) == BLOCK_GROUND_STAMP means "ground stamp". INSIDE and OUTSIDE
+	/// are the two field masks; OUTLINED is the full outline.
 	/// </summary>
 	private const int BLOCK_PLATFORM_SPIKE = 4048;
 	private const int BLOCK_PLATFORM_STAMP = 4064;
@@ -160,7 +156,7 @@ public class OBTEDORProcessing
 		InterpretGroundAndSky(ref glyphs, ref ground, ref sheet, ref boolGrid, columns, rows);
 		
 		// 2 is the ground state; unknown, air and the temporary states all count as not ground.
-		if (ground[0] == 2)
+		if (ground[0] == GROUND_GROUND)
 			return true;
 		return false;
 	}
@@ -175,47 +171,47 @@ public class OBTEDORProcessing
 	{
 		// The cell is marked before recursing; without this, two open neighbours would keep
 		// recursing into each other.
-		ground[origC + origR * columns] = 1;
+		ground[origC + origR * columns] = GROUND_AIR;
 
 		if (origR > 0)
 		{
 			// Edge bit 4 (top) closes the way up, 1 the way left, 8 the way down and 2 the way
 			// right.
-			if ((block & 4) == 0 && ground[origC + (origR-1) * columns] == 0)
+			if ((block & BLOCK_TOP) == 0 && ground[origC + (origR-1) * columns] == GROUND_UNKNOWN)
 			{
 				int newBlock = glyphs.blockAt(origC, origR-1, true);
-				int newBlock2 = (newBlock & 4080);
-				if (newBlock2 != BLOCK_SOLID && newBlock2 != BLOCK_HORIZONTAL_MIDDLE && newBlock2 != BLOCK_VERTICAL_MIDDLE)
+				int newInsideMark = (newBlock & BLOCK_INSIDE);
+				if (newInsideMark != BLOCK_SOLID && newInsideMark != BLOCK_HORIZONTAL_MIDDLE && newInsideMark != BLOCK_VERTICAL_MIDDLE)
 					cascadeAirRecurse(ref glyphs, ref ground, origC, origR-1, newBlock, columns, rows);
 			}
 		}
 		if (origC > 0)
 		{
-			if ((block & 1) == 0 && ground[origC-1 + origR * columns] == 0)
+			if ((block & BLOCK_LEFT) == 0 && ground[origC-1 + origR * columns] == GROUND_UNKNOWN)
 			{
 				int newBlock = glyphs.blockAt(origC-1, origR, true);
-				int newBlock2 = (newBlock & 4080);
-				if (newBlock2 != BLOCK_SOLID && newBlock2 != BLOCK_HORIZONTAL_MIDDLE && newBlock2 != BLOCK_VERTICAL_MIDDLE)
+				int newInsideMark = (newBlock & BLOCK_INSIDE);
+				if (newInsideMark != BLOCK_SOLID && newInsideMark != BLOCK_HORIZONTAL_MIDDLE && newInsideMark != BLOCK_VERTICAL_MIDDLE)
 					cascadeAirRecurse(ref glyphs, ref ground, origC-1, origR, newBlock, columns, rows);
 			}
 		}
 		if (origR+1 < rows)
 		{
-			if ((block & 8) == 0 && ground[origC + (origR+1) * columns] == 0)
+			if ((block & BLOCK_BOTTOM) == 0 && ground[origC + (origR+1) * columns] == GROUND_UNKNOWN)
 			{
 				int newBlock = glyphs.blockAt(origC, origR+1, true);
-				int newBlock2 = (newBlock & 4080);
-				if (newBlock2 != BLOCK_SOLID && newBlock2 != BLOCK_HORIZONTAL_MIDDLE && newBlock2 != BLOCK_VERTICAL_MIDDLE)
+				int newInsideMark = (newBlock & BLOCK_INSIDE);
+				if (newInsideMark != BLOCK_SOLID && newInsideMark != BLOCK_HORIZONTAL_MIDDLE && newInsideMark != BLOCK_VERTICAL_MIDDLE)
 					cascadeAirRecurse(ref glyphs, ref ground, origC, origR+1, newBlock, columns, rows);
 			}
 		}
 		if (origC+1 < columns) 
 		{
-			if ((block & 2) == 0 && ground[origC+1 + origR * columns] == 0)
+			if ((block & BLOCK_RIGHT) == 0 && ground[origC+1 + origR * columns] == GROUND_UNKNOWN)
 			{
 				int newBlock = glyphs.blockAt(origC+1, origR, true);
-				int newBlock2 = (newBlock & 4080);
-				if (newBlock2 != BLOCK_SOLID && newBlock2 != BLOCK_HORIZONTAL_MIDDLE && newBlock2 != BLOCK_VERTICAL_MIDDLE)
+				int newInsideMark = (newBlock & BLOCK_INSIDE);
+				if (newInsideMark != BLOCK_SOLID && newInsideMark != BLOCK_HORIZONTAL_MIDDLE && newInsideMark != BLOCK_VERTICAL_MIDDLE)
 					cascadeAirRecurse(ref glyphs, ref ground, origC+1, origR, newBlock, columns, rows);
 			}
 		}
@@ -228,11 +224,11 @@ public class OBTEDORProcessing
 	/// </summary>
 	protected static bool cascadeAir(ref OBTEDOR.GlyphGrid glyphs, ref int[] ground, int origC, int origR, int columns, int rows)
 	{
-		if (ground[origC + origR * columns] == 0)
+		if (ground[origC + origR * columns] == GROUND_UNKNOWN)
 		{
 			int block = glyphs.blockAt(origC, origR, true);
-			int block2 = (block & 4080);
-			if (block2 == BLOCK_SOLID || block2 == BLOCK_HORIZONTAL_MIDDLE || block2 == BLOCK_VERTICAL_MIDDLE)
+			int insideMark = (block & BLOCK_INSIDE);
+			if (insideMark == BLOCK_SOLID || insideMark == BLOCK_HORIZONTAL_MIDDLE || insideMark == BLOCK_VERTICAL_MIDDLE)
 				return false;
 			
 			cascadeAirRecurse(ref glyphs, ref ground, origC, origR, block, columns, rows);
@@ -248,32 +244,32 @@ public class OBTEDORProcessing
 	/// </summary>
 	protected static bool cascadeGround(ref OBTEDOR.GlyphGrid glyphs, ref int[] ground, int origC, int origR, int columns, int rows)
 	{
-		if (ground[origC + origR * columns] == 0)
+		if (ground[origC + origR * columns] == GROUND_UNKNOWN)
 		{
 			int block = glyphs.blockAt(origC, origR, true);
-			if ((block & 4080) == BLOCK_SOLID)
+			if ((block & BLOCK_INSIDE) == BLOCK_SOLID)
 				return false;
 
-			ground[origC + origR * columns] = 2;
+			ground[origC + origR * columns] = GROUND_GROUND;
 
 			if (origR > 0)
 			{
-				if ((block & 4) == 0)
+				if ((block & BLOCK_TOP) == 0)
 					cascadeGround(ref glyphs, ref ground, origC, origR-1, columns, rows);
 			}
 			if (origC > 0)
 			{
-				if ((block & 1) == 0)
+				if ((block & BLOCK_LEFT) == 0)
 					cascadeGround(ref glyphs, ref ground, origC-1, origR, columns, rows);
 			}
 			if (origR+1 < rows)
 			{
-				if ((block & 8) == 0)
+				if ((block & BLOCK_BOTTOM) == 0)
 					cascadeGround(ref glyphs, ref ground, origC, origR+1, columns, rows);
 			}
 			if (origC+1 < columns) 
 			{
-				if ((block & 2) == 0)
+				if ((block & BLOCK_RIGHT) == 0)
 					cascadeGround(ref glyphs, ref ground, origC+1, origR, columns, rows);
 			}
 			
@@ -292,11 +288,11 @@ public class OBTEDORProcessing
 		OBTEDOR.Tile tile = tiles.TileAtColumnRow(origC, origR);
 		if (tile != hazard)
 		{
-			ground[origC + origR * columns] = 4;
+			ground[origC + origR * columns] = GROUND_HAZARD;
 			
 			int block = glyphs.blockAt(origC, origR, true);
-			int block2 = (block & 4080);
-			if (block2 == BLOCK_SOLID || block2 == BLOCK_HORIZONTAL_MIDDLE || block2 == BLOCK_VERTICAL_MIDDLE)
+			int insideMark = (block & BLOCK_INSIDE);
+			if (insideMark == BLOCK_SOLID || insideMark == BLOCK_HORIZONTAL_MIDDLE || insideMark == BLOCK_VERTICAL_MIDDLE)
 				return;
 
 			// The tile is written before recursing; that write is the visited marker, because
@@ -305,22 +301,22 @@ public class OBTEDORProcessing
 			
 			if (origR > 0)
 			{
-				if ((block & 4) == 0)
+				if ((block & BLOCK_TOP) == 0)
 					cascadeHazard(ref glyphs, ref ground, ref tiles, hazard, origC, origR-1, columns, rows);
 			}
 			if (origC > 0)
 			{
-				if ((block & 1) == 0)
+				if ((block & BLOCK_LEFT) == 0)
 					cascadeHazard(ref glyphs, ref ground, ref tiles, hazard, origC-1, origR, columns, rows);
 			}
 			if (origR+1 < rows)
 			{
-				if ((block & 8) == 0)
+				if ((block & BLOCK_BOTTOM) == 0)
 					cascadeHazard(ref glyphs, ref ground, ref tiles, hazard, origC, origR+1, columns, rows);
 			}
 			if (origC+1 < columns) 
 			{
-				if ((block & 2) == 0)
+				if ((block & BLOCK_RIGHT) == 0)
 					cascadeHazard(ref glyphs, ref ground, ref tiles, hazard, origC+1, origR, columns, rows);
 			}
 		}
@@ -585,7 +581,7 @@ public class OBTEDORProcessing
 			}
 			else
 			{
-				if (ground[tryC + tryR * columns] == 2)
+				if (ground[tryC + tryR * columns] == GROUND_GROUND)
 				{
 					scanner.stillScanning = false;
 					return;
@@ -689,14 +685,14 @@ public class OBTEDORProcessing
 			return true;
 		
 		int block = glyphs.blockAt(column, row, true);
-		if ((block & 4080) != mark)
+		if ((block & BLOCK_INSIDE) != mark)
 			return false;
 
 		// In combining mode, a same-mark cell without the full outline is not part of the group.
-		if (combiningOutlinedBlocks && (block & 15) != 15)
+		if (combiningOutlinedBlocks && (block & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 			return false;
 		
-		if (firstTime && (block & 15) == 15)
+		if (firstTime && (block & BLOCK_OUTSIDE) == BLOCK_OUTLINED)
 			combiningOutlinedBlocks = true;
 
 		boolGrid[column+1, row+1] = true;
@@ -720,7 +716,7 @@ public class OBTEDORProcessing
 
 		if (row > 0)
 		{
-			if (combiningOutlinedBlocks || (block & 4) == 0)
+			if (combiningOutlinedBlocks || (block & BLOCK_TOP) == 0)
 			{
 				bool couldBeCentered = scanForSurroundedMark(mark, column, row-1, columns, rows, ref boolGrid, ref glyphs, ref boundingBox, combiningOutlinedBlocks, false);
 				// One leaking direction fails the whole region. The early return leaves boolGrid
@@ -731,7 +727,7 @@ public class OBTEDORProcessing
 		}
 		if (column > 0)
 		{
-			if (combiningOutlinedBlocks || (block & 1) == 0)
+			if (combiningOutlinedBlocks || (block & BLOCK_LEFT) == 0)
 			{
 				bool couldBeCentered = scanForSurroundedMark(mark, column-1, row, columns, rows, ref boolGrid, ref glyphs, ref boundingBox, combiningOutlinedBlocks, false);
 				if (!couldBeCentered && !combiningOutlinedBlocks)
@@ -740,7 +736,7 @@ public class OBTEDORProcessing
 		}
 		if (row+1 < rows)
 		{
-			if (combiningOutlinedBlocks || (block & 8) == 0)
+			if (combiningOutlinedBlocks || (block & BLOCK_BOTTOM) == 0)
 			{
 				bool couldBeCentered = scanForSurroundedMark(mark, column, row+1, columns, rows, ref boolGrid, ref glyphs, ref boundingBox, combiningOutlinedBlocks, false);
 				if (!couldBeCentered && !combiningOutlinedBlocks)
@@ -749,7 +745,7 @@ public class OBTEDORProcessing
 		}
 		if (column+1 < columns) 
 		{
-			if (combiningOutlinedBlocks || (block & 2) == 0)
+			if (combiningOutlinedBlocks || (block & BLOCK_RIGHT) == 0)
 			{
 				bool couldBeCentered = scanForSurroundedMark(mark, column+1, row, columns, rows, ref boolGrid, ref glyphs, ref boundingBox, combiningOutlinedBlocks, false);
 				if (!couldBeCentered && !combiningOutlinedBlocks)
@@ -840,15 +836,15 @@ public class OBTEDORProcessing
 					// already been written into resultGrid. That is why only left and top edges
 					// are reconciled below.
 					int block = rawGlyphs.blockAt(c, r, false);
-					switch (block & 4080)
+					switch (block & BLOCK_INSIDE)
 					{
 						case BLOCK_PLATFORM_STAMP:
 							// A platform stamp becomes a lone top edge; a platform spike becomes a
 							// top edge plus the X spike mark (4 + 64).
-							block = 4;
+							block = BLOCK_TOP;
 							break;
 						case BLOCK_PLATFORM_SPIKE:
-							block = 4 + 64;
+							block = BLOCK_TOP + BLOCK_X;
 							break;
 						case BLOCK_LAVA_STAMP:
 							int above = rawGlyphs.blockAt(c, r-1, false);
@@ -859,15 +855,15 @@ public class OBTEDORProcessing
 							// more lava. A lava cell with no lava neighbours would get all four
 							// (32+8+4+2+1 = 47), and that case is turned back into a plain SLASH.
 							int newBlock = BLOCK_SLASH;
-							if ((above & 4080) != BLOCK_LAVA_STAMP)
+							if ((above & BLOCK_INSIDE) != BLOCK_LAVA_STAMP)
 								newBlock += BLOCK_TOP;
-							if ((below & 4080) != BLOCK_LAVA_STAMP)
+							if ((below & BLOCK_INSIDE) != BLOCK_LAVA_STAMP)
 								newBlock += BLOCK_BOTTOM;
-							if ((left & 4080) != BLOCK_LAVA_STAMP)
+							if ((left & BLOCK_INSIDE) != BLOCK_LAVA_STAMP)
 								newBlock += BLOCK_LEFT;
-							if ((right & 4080) != BLOCK_LAVA_STAMP)
+							if ((right & BLOCK_INSIDE) != BLOCK_LAVA_STAMP)
 								newBlock += BLOCK_RIGHT;
-							if (newBlock == 32 + 8 + 4 + 2 + 1)
+							if (newBlock == BLOCK_SLASH + BLOCK_BOTTOM + BLOCK_TOP + BLOCK_RIGHT + BLOCK_LEFT)
 								newBlock = BLOCK_SLASH;
 							block = newBlock;
 							break;
@@ -881,13 +877,13 @@ public class OBTEDORProcessing
 							// example, the left end of a horizontal run of five gets
 							// top+bottom+left = 13, and the middle cells get 12.
 							int groundNewBlock = 0;
-							if ((groundAbove & 4080) != 4080)
+							if ((groundAbove & BLOCK_INSIDE) != BLOCK_GROUND_STAMP)
 								groundNewBlock += BLOCK_TOP;
-							if ((groundBelow & 4080) != 4080)
+							if ((groundBelow & BLOCK_INSIDE) != BLOCK_GROUND_STAMP)
 								groundNewBlock += BLOCK_BOTTOM;
-							if ((groundLeft & 4080) != 4080)
+							if ((groundLeft & BLOCK_INSIDE) != BLOCK_GROUND_STAMP)
 								groundNewBlock += BLOCK_LEFT;
-							if ((groundRight & 4080) != 4080)
+							if ((groundRight & BLOCK_INSIDE) != BLOCK_GROUND_STAMP)
 								groundNewBlock += BLOCK_RIGHT;
 							
 							block = groundNewBlock;
@@ -896,8 +892,8 @@ public class OBTEDORProcessing
 							// Partial outlines on other marks are dropped. Only a full outline
 							// (15) or no outline is kept, because 15 has its own meaning (chest,
 							// snail, spring, hidden grouping).
-							if ((block & 15) != 15 && (block & 15) != 0)
-								block &= 4080;
+							if ((block & BLOCK_OUTSIDE) != BLOCK_OUTLINED && (block & BLOCK_OUTSIDE) != 0)
+								block &= BLOCK_INSIDE;
 							break;
 					}
 					
@@ -948,7 +944,7 @@ public class OBTEDORProcessing
 		for (int r = 0; r < rows; r++)
 		{
 			// ground is reset cell by cell here, so callers can pass a reused array.
-			ground[c + r * columns] = 0;
+			ground[c + r * columns] = GROUND_UNKNOWN;
 			
 			// Only odd-parity cells are visited. Every neighbour of an odd cell is even, so each
 			// shared edge is checked exactly once, and an edge drawn on either side is copied to
@@ -1011,69 +1007,69 @@ public class OBTEDORProcessing
 		for (int r = 0; r < rows; r++)
 		{
 			int block = glyphs.blockAt(c, r, true);
-			int neo = block & 4080;
-			int outlines = block & 15;
+			int insideMark = block & BLOCK_INSIDE;
+			int outlines = block & BLOCK_OUTSIDE;
 			
 			// A zero inside mark is left unknown here; edges decide it during the flood below.
-			if (neo == 0)			// definitely air
+			if (insideMark == 0)			// definitely air
 				continue;
-			else if (neo == BLOCK_GROUND_STAMP)
+			else if (insideMark == BLOCK_GROUND_STAMP)
 			{
                 // A ground stamp is ground outright; no edge following is needed.
                 hasPlatformStampsOrLava = true;
-				ground[c + r * columns] = 2;
+				ground[c + r * columns] = GROUND_GROUND;
 			}
-			else if (neo == BLOCK_LAVA_STAMP)
+			else if (insideMark == BLOCK_LAVA_STAMP)
 			{
                 hasPlatformStampsOrLava = true;
 			}
-			else if (neo == BLOCK_PLATFORM_STAMP)
+			else if (insideMark == BLOCK_PLATFORM_STAMP)
 			{
                 hasPlatformStampsOrLava = true;
 				// Platform shape comes from horizontal neighbours only. Spike platforms and plain
 				// platforms join into one run, so the end pieces line up across both kinds.
 				int left = glyphs.blockAt(c-1, r, false);
 				int right = glyphs.blockAt(c+1, r, false);
-				if ((left & 4080) == BLOCK_PLATFORM_SPIKE || (left & 4080) == BLOCK_PLATFORM_STAMP)
+				if ((left & BLOCK_INSIDE) == BLOCK_PLATFORM_SPIKE || (left & BLOCK_INSIDE) == BLOCK_PLATFORM_STAMP)
 				{
-					if ((right & 4080) == BLOCK_PLATFORM_SPIKE || (right & 4080) == BLOCK_PLATFORM_STAMP)
+					if ((right & BLOCK_INSIDE) == BLOCK_PLATFORM_SPIKE || (right & BLOCK_INSIDE) == BLOCK_PLATFORM_STAMP)
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Middle, c, r);
 					else
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Left, c, r);
 				}
 				else
 				{
-					if ((right & 4080) == BLOCK_PLATFORM_SPIKE || (right & 4080) == BLOCK_PLATFORM_STAMP)
+					if ((right & BLOCK_INSIDE) == BLOCK_PLATFORM_SPIKE || (right & BLOCK_INSIDE) == BLOCK_PLATFORM_STAMP)
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Right, c, r);
 					else
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Point, c, r);
 				}
 			}
-			else if (neo == BLOCK_PLATFORM_SPIKE)
+			else if (insideMark == BLOCK_PLATFORM_SPIKE)
 			{
                 hasPlatformStampsOrLava = true;
 				int left = glyphs.blockAt(c-1, r, false);
 				int right = glyphs.blockAt(c+1, r, false);
-				if ((left & 4080) == BLOCK_PLATFORM_SPIKE || (left & 4080) == BLOCK_PLATFORM_STAMP)
+				if ((left & BLOCK_INSIDE) == BLOCK_PLATFORM_SPIKE || (left & BLOCK_INSIDE) == BLOCK_PLATFORM_STAMP)
 				{
-					if ((right & 4080) == BLOCK_PLATFORM_SPIKE || (right & 4080) == BLOCK_PLATFORM_STAMP)
+					if ((right & BLOCK_INSIDE) == BLOCK_PLATFORM_SPIKE || (right & BLOCK_INSIDE) == BLOCK_PLATFORM_STAMP)
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Middle_SpikeBelow, c, r);
 					else
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Left_SpikeBelow, c, r);
 				}
 				else
 				{
-					if ((right & 4080) == BLOCK_PLATFORM_SPIKE || (right & 4080) == BLOCK_PLATFORM_STAMP)
+					if ((right & BLOCK_INSIDE) == BLOCK_PLATFORM_SPIKE || (right & BLOCK_INSIDE) == BLOCK_PLATFORM_STAMP)
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Right_SpikeBelow, c, r);
 					else
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Platform_Point_SpikeBelow, c, r);
 				}
 			}
-			else if (neo == BLOCK_DOUBLE_VERTICAL)		// temporarily solid
+			else if (insideMark == BLOCK_DOUBLE_VERTICAL)		// temporarily solid
 			{
 				// Only cells still unknown start a new region, so a region gathered from an
 				// earlier cell is not processed twice.
-				if (ground[c + r * columns] == 0)
+				if (ground[c + r * columns] == GROUND_UNKNOWN)
 				{
 					clearBoolGrid(ref boolGrid, columns+2, rows+2);
 					OBTEDOR.GridRectangle boundingBox = new OBTEDOR.GridRectangle(c, r, 1, 1);
@@ -1089,7 +1085,7 @@ public class OBTEDORProcessing
 							if (boolGrid[x+1, y+1])
 							{
 								tiles.SetTileAtColumnRow(OBTEDOR.Tile.HiddenWall_Center, x, y);
-								ground[x + y * columns] = 8;
+								ground[x + y * columns] = GROUND_GROUND_TEMPORARILY;
 							}
 						}
 					}
@@ -1099,12 +1095,12 @@ public class OBTEDORProcessing
 						cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 					}
 				}
-				else if (ground[c + r * columns] == 1)
+				else if (ground[c + r * columns] == GROUND_AIR)
 					tiles.addMinorKey(c, r);
 			}
-			else if (neo == BLOCK_X)	// hazard spike
+			else if (insideMark == BLOCK_X)	// hazard spike
 			{
-				if (ground[c + r * columns] == 0)
+				if (ground[c + r * columns] == GROUND_UNKNOWN)
 				{
 					clearBoolGrid(ref boolGrid, columns+2, rows+2);
 					OBTEDOR.GridRectangle boundingBox = new OBTEDOR.GridRectangle(c, r, 1, 1);
@@ -1114,7 +1110,7 @@ public class OBTEDORProcessing
 					if (centered)
 					{
 						tiles.AddExplodingBlocksForBoolGrid(boundingBox, boolGrid);
-						SetGroundTypeForBoolGrid(ref glyphs, ref ground, 8, boundingBox, boolGrid, columns);
+						SetGroundTypeForBoolGrid(ref glyphs, ref ground, GROUND_GROUND_TEMPORARILY, boundingBox, boolGrid, columns);
 					}
 					else
 					{
@@ -1122,16 +1118,16 @@ public class OBTEDORProcessing
 						cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 					}
 				}
-				else if (ground[c + r * columns] == 1)
+				else if (ground[c + r * columns] == GROUND_AIR)
 				{
 					OBTEDOR.Tile currentTile = tiles.TileAtColumnRow(c, r);
 					if (!OBTEDOR.Utilities.Tile_IsSpike(currentTile))
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Spike_Point, c, r);
 				}
 			}
-			else if (neo == BLOCK_HORIZONTAL_MIDDLE)		// temporarily air
+			else if (insideMark == BLOCK_HORIZONTAL_MIDDLE)		// temporarily air
 			{			
-				if (ground[c + r * columns] == 0)
+				if (ground[c + r * columns] == GROUND_UNKNOWN)
 				{
 					clearBoolGrid(ref boolGrid, columns+2, rows+2);
 					OBTEDOR.GridRectangle boundingBox = new OBTEDOR.GridRectangle(c, r, 1, 1);
@@ -1148,32 +1144,32 @@ public class OBTEDORProcessing
 						else
 							tiles.AddVineWallForBoolGrid(boundingBox, boolGrid);
 
-						SetGroundTypeForBoolGrid(ref glyphs, ref ground, 16, boundingBox, boolGrid, columns);
+						SetGroundTypeForBoolGrid(ref glyphs, ref ground, GROUND_AIR_TEMPORARILY, boundingBox, boolGrid, columns);
 					}
 					else
 					{
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Ladder_Point, c, r);
-						ground[c + r * columns] = 16;
+						ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
 					}
 				}
-				else if (ground[c + r * columns] == 1)
+				else if (ground[c + r * columns] == GROUND_AIR)
 				{
 					OBTEDOR.Tile currentTile = tiles.TileAtColumnRow(c, r);
 					if (!OBTEDOR.Utilities.Tile_IsLadder(currentTile))
 					{
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Ladder_Point, c, r);
-						ground[c + r * columns] = 16;
+						ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
 					}
 				}
 			}
-			else if (neo == BLOCK_PLUS)
+			else if (insideMark == BLOCK_PLUS)
 			{
 				// A full outline (15) means a chest; otherwise the mark is a coin that floods air
 				// around it.
-				if (outlines == 15)		// treasure chest
+				if (outlines == BLOCK_OUTLINED)		// treasure chest
 				{
 					tiles.addTreasureChest(c, r);
-					ground[c + r * columns] = 16;
+					ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
 					cascadeAirAroundIfPossible(ref glyphs, ref ground, c, r, columns, rows);
 				}
 				else				// coin
@@ -1182,39 +1178,39 @@ public class OBTEDORProcessing
 					cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 				}
 			}
-			else if (neo == BLOCK_SOLID)
+			else if (insideMark == BLOCK_SOLID)
 			{
-				if (ground[c + r * columns] == 0)
+				if (ground[c + r * columns] == GROUND_UNKNOWN)
 				{
-					ground[c + r * columns] = 16;
+					ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
 					
 					// SOLID marks are read by shape. Two stacked make a portal keyed by the upper
 					// cell's index c + r*columns. A 2x2 block makes a hero pickup placed at its
 					// lower-left cell. Anything else is a power-up. The lower cells are set to 16
 					// so later iterations skip them.
 					int blockBelow = glyphs.blockAt(c, r+1, false);
-					if ((blockBelow & 4080) == BLOCK_SOLID)
+					if ((blockBelow & BLOCK_INSIDE) == BLOCK_SOLID)
 					{
 						bool largePortal = false;
 						int blockRight = glyphs.blockAt(c+1, r, false);
-						if ((blockRight & 4080) == BLOCK_SOLID)
+						if ((blockRight & BLOCK_INSIDE) == BLOCK_SOLID)
 						{
 							int blockRightBelow = glyphs.blockAt(c+1, r+1, false);
-							if ((blockRightBelow & 4080) == BLOCK_SOLID)
+							if ((blockRightBelow & BLOCK_INSIDE) == BLOCK_SOLID)
 								largePortal = true;
 						}
 
 						if (largePortal)
 						{
-							ground[c + r * columns] = 16;
-							ground[c + (r+1) * columns] = 16;
-							ground[c+1 + r * columns] = 16;
-							ground[c+1 + (r+1) * columns] = 16;
+							ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
+							ground[c + (r+1) * columns] = GROUND_AIR_TEMPORARILY;
+							ground[c+1 + r * columns] = GROUND_AIR_TEMPORARILY;
+							ground[c+1 + (r+1) * columns] = GROUND_AIR_TEMPORARILY;
 							tiles.addHeroPickup(c, r+1);
 						}
 						else
 						{
-							ground[c + (r+1) * columns] = 16;
+							ground[c + (r+1) * columns] = GROUND_AIR_TEMPORARILY;
 							tiles.addPortal(c, r+1, c + r * columns);
 						}
 					}
@@ -1222,9 +1218,9 @@ public class OBTEDORProcessing
 						tiles.addPowerUp(c, r);
 				}
 			}
-			else if (neo == BLOCK_TINY_TUNNEL)
+			else if (insideMark == BLOCK_TINY_TUNNEL)
 			{
-				if (ground[c + r * columns] == 0)
+				if (ground[c + r * columns] == GROUND_UNKNOWN)
 				{
 					clearBoolGrid(ref boolGrid, columns+2, rows+2);
 					OBTEDOR.GridRectangle boundingBox = new OBTEDOR.GridRectangle(c, r, 1, 1);
@@ -1232,21 +1228,21 @@ public class OBTEDORProcessing
 					if (centered)
 					{
 						tiles.AddTunnelsForBoolGrid(boundingBox, boolGrid);
-						SetGroundTypeForBoolGrid(ref glyphs, ref ground, 16, boundingBox, boolGrid, columns);
+						SetGroundTypeForBoolGrid(ref glyphs, ref ground, GROUND_AIR_TEMPORARILY, boundingBox, boolGrid, columns);
 					}
 					else
 					{
 						tiles.SetTileAtColumnRow(OBTEDOR.Tile.Tunnel_Point, c, r);
-						ground[c + r * columns] = 16;
+						ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
 					}
 				}
 			}
-			else if (neo == BLOCK_CHECKPOINT)
+			else if (insideMark == BLOCK_CHECKPOINT)
 			{
-				if (outlines == 15)		// snail
+				if (outlines == BLOCK_OUTLINED)		// snail
 				{
 					tiles.addWavingSnail(c, r);
-					ground[c + r * columns] = 16;
+					ground[c + r * columns] = GROUND_AIR_TEMPORARILY;
 					cascadeAirAroundIfPossible(ref glyphs, ref ground, c, r, columns, rows);
 				}
 				else				// checkpoint
@@ -1255,25 +1251,25 @@ public class OBTEDORProcessing
 					cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 				}
 			}
-			else if (neo == BLOCK_VERTICAL_MIDDLE)	// falling block
+			else if (insideMark == BLOCK_VERTICAL_MIDDLE)	// falling block
 			{
-				ground[c + r * columns] = 8;
+				ground[c + r * columns] = GROUND_GROUND_TEMPORARILY;
 				tiles.SetTileAtColumnRow(OBTEDOR.Tile.Empty, c, r);
 				tiles.addFallingBlock(c, r);
 			}
-			else if (neo == BLOCK_CARAT_UP || neo == BLOCK_CARAT_DOWN)
+			else if (insideMark == BLOCK_CARAT_UP || insideMark == BLOCK_CARAT_DOWN)
 			{
 				// An outlined vertical caret is a spring. Its launch distance is found by scanning
 				// in the launch direction for an unoutlined caret of the same kind. That caret's
 				// mark is erased so it is not read as its own feature. For example, a spring at
 				// row 8 with its marker at row 3 gets distance 5.
-				if (outlines == 15)			// jump-trigger spring
+				if (outlines == BLOCK_OUTLINED)			// jump-trigger spring
 				{
-					ground[c + r * columns] = 8;
+					ground[c + r * columns] = GROUND_GROUND_TEMPORARILY;
 					
 					OBTEDOR.Direction dir = OBTEDOR.Direction.Direction_Up;
-					int distance = 10;
-					switch (neo)
+					int distance = DEFAULT_SPRING_LAUNCHER_DISTANCE;
+					switch (insideMark)
 					{
 						case BLOCK_CARAT_UP:
 						{
@@ -1281,16 +1277,16 @@ public class OBTEDORProcessing
 							for (int i = r-1; i >= 0; i--)
 							{
 								int b = glyphs.blockAt(c, i, false);
-								if ((b & 4080) == neo)
+								if ((b & BLOCK_INSIDE) == insideMark)
 								{
-									if ((b & 15) != 15)
+									if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 									{
 										distance = r - i;
 										glyphs.stampInsideBlockAt(c, i, 0);
 									}
 									break;
 								}
-								else if (ground[c + i*columns] == 2 || ground[c + i*columns] == 0)
+								else if (ground[c + i*columns] == GROUND_GROUND || ground[c + i*columns] == GROUND_UNKNOWN)
 									break;
 							}
 							break;
@@ -1301,16 +1297,16 @@ public class OBTEDORProcessing
 							for (int i = r+1; i < rows; i++)
 							{
 								int b = glyphs.blockAt(c, i, false);
-								if ((b & 4080) == neo)
+								if ((b & BLOCK_INSIDE) == insideMark)
 								{
-									if ((b & 15) != 15)
+									if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 									{
 										distance = i - r;
 										glyphs.stampInsideBlockAt(c, i, 0);
 									}
 									break;
 								}
-								else if (ground[c + i*columns] == 2)
+								else if (ground[c + i*columns] == GROUND_GROUND)
 									break;
 							}
 							break;
@@ -1325,13 +1321,13 @@ public class OBTEDORProcessing
 				else
 					cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 			}
-			else if (neo == BLOCK_CARAT_LEFT || neo == BLOCK_CARAT_RIGHT)
+			else if (insideMark == BLOCK_CARAT_LEFT || insideMark == BLOCK_CARAT_RIGHT)
 			{
-				if (ground[c + r * columns] == 0)
+				if (ground[c + r * columns] == GROUND_UNKNOWN)
 				{
 					clearBoolGrid(ref boolGrid, columns+2, rows+2);
 					OBTEDOR.GridRectangle boundingBox = new OBTEDOR.GridRectangle(c, r, 1, 1);
-					bool centered = scanForSurroundedMark(neo, c, r, columns, rows, ref boolGrid, ref glyphs, ref boundingBox);
+					bool centered = scanForSurroundedMark(insideMark, c, r, columns, rows, ref boolGrid, ref glyphs, ref boundingBox);
 					if (centered)
 					{
 						// A one-column group of horizontal carets acts like a single caret. A
@@ -1339,13 +1335,13 @@ public class OBTEDORProcessing
 						// moving in the caret's direction.
 						if (boundingBox.size.columns == 1)
 						{
-							if (outlines == 15)			// jump-trigger spring
+							if (outlines == BLOCK_OUTLINED)			// jump-trigger spring
 							{
-								ground[c + r * columns] = 8;
+								ground[c + r * columns] = GROUND_GROUND_TEMPORARILY;
 								
 								OBTEDOR.Direction dir = OBTEDOR.Direction.Direction_Up;
-								int distance = 10;
-								switch (neo)
+								int distance = DEFAULT_SPRING_LAUNCHER_DISTANCE;
+								switch (insideMark)
 								{
 									case BLOCK_CARAT_LEFT:
 									{
@@ -1353,16 +1349,16 @@ public class OBTEDORProcessing
 										for (int i = c-1; i >= 0; i--)
 										{
 											int b = glyphs.blockAt(i, r, false);
-											if ((b & 4080) == neo)
+											if ((b & BLOCK_INSIDE) == insideMark)
 											{
-												if ((b & 15) != 15)
+												if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 												{
 													distance = c - i;
 													glyphs.stampInsideBlockAt(i, r, 0);
 												}
 												break;
 											}
-											else if (ground[i + r*columns] == 2 || ground[i + r*columns] == 0)
+											else if (ground[i + r*columns] == GROUND_GROUND || ground[i + r*columns] == GROUND_UNKNOWN)
 												break;
 										}
 										break;
@@ -1373,16 +1369,16 @@ public class OBTEDORProcessing
 										for (int i = c+1; i < columns; i++)
 										{
 											int b = glyphs.blockAt(i, r, false);
-											if ((b & 4080) == neo)
+											if ((b & BLOCK_INSIDE) == insideMark)
 											{
-												if ((b & 15) != 15)
+												if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 												{
 													glyphs.stampInsideBlockAt(i, r, 0);
 													distance = i - c;
 												}
 												break;
 											}
-											else if (ground[i + r*columns] == 2)
+											else if (ground[i + r*columns] == GROUND_GROUND)
 												break;
 										}
 										break;
@@ -1397,7 +1393,7 @@ public class OBTEDORProcessing
 						}
 						else
 						{
-							OBTEDOR.Direction treadmillMove = (neo == BLOCK_CARAT_LEFT) ? OBTEDOR.Direction.Direction_Left : OBTEDOR.Direction.Direction_Right;
+							OBTEDOR.Direction treadmillMove = (insideMark == BLOCK_CARAT_LEFT) ? OBTEDOR.Direction.Direction_Left : OBTEDOR.Direction.Direction_Right;
 							for (int rr = boundingBox.origin.row; rr < boundingBox.origin.row + boundingBox.size.rows; rr++)
 							{
 								int start = -1;
@@ -1410,7 +1406,7 @@ public class OBTEDORProcessing
 										if (start == -1)
 											start = cc;
 										glyphs.stampInsideBlockAt(cc, rr, 0);
-										ground[cc + rr * columns] = 8;
+										ground[cc + rr * columns] = GROUND_GROUND_TEMPORARILY;
 									}
 									else if (start >= 0)
 									{
@@ -1420,8 +1416,8 @@ public class OBTEDORProcessing
 										if (start == end)
 										{
 											OBTEDOR.Direction dir = OBTEDOR.Direction.Direction_Up;
-											int distance = 10;
-											switch (neo)
+											int distance = DEFAULT_SPRING_LAUNCHER_DISTANCE;
+											switch (insideMark)
 											{
 												case BLOCK_CARAT_LEFT:
 												{
@@ -1429,16 +1425,16 @@ public class OBTEDORProcessing
 													for (int i = start-1; i >= 0; i--)
 													{
 														int b = glyphs.blockAt(i, r, false);
-														if ((b & 4080) == neo)
+														if ((b & BLOCK_INSIDE) == insideMark)
 														{
-															if ((b & 15) != 15)
+															if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 															{
 																distance = c - i;
 																glyphs.stampInsideBlockAt(i, r, 0);
 															}
 															break;
 														}
-														else if (ground[i + r*columns] == 2 || ground[i + r*columns] == 0)
+														else if (ground[i + r*columns] == GROUND_GROUND || ground[i + r*columns] == GROUND_UNKNOWN)
 															break;
 													}
 													break;
@@ -1449,16 +1445,16 @@ public class OBTEDORProcessing
 													for (int i = start+1; i < columns; i++)
 													{
 														int b = glyphs.blockAt(i, r, false);
-														if ((b & 4080) == neo)
+														if ((b & BLOCK_INSIDE) == insideMark)
 														{
-															if ((b & 15) != 15)
+															if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 															{
 																distance = i - c;
 																glyphs.stampInsideBlockAt(i, r, 0);
 															}
 															break;
 														}
-														else if (ground[i + r*columns] == 2)
+														else if (ground[i + r*columns] == GROUND_GROUND)
 															break;
 													}
 													break;
@@ -1480,8 +1476,8 @@ public class OBTEDORProcessing
 									if (start == end)
 									{
 										OBTEDOR.Direction dir = OBTEDOR.Direction.Direction_Up;
-										int distance = 10;
-										switch (neo)
+										int distance = DEFAULT_SPRING_LAUNCHER_DISTANCE;
+										switch (insideMark)
 										{
 											case BLOCK_CARAT_LEFT:
 											{
@@ -1489,16 +1485,16 @@ public class OBTEDORProcessing
 												for (int i = start-1; i >= 0; i--)
 												{
 													int b = glyphs.blockAt(i, r, false);
-													if ((b & 4080) == neo)
+													if ((b & BLOCK_INSIDE) == insideMark)
 													{
-														if ((b & 15) != 15)
+														if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 														{
 															distance = c - i;
 															glyphs.stampInsideBlockAt(i, r, 0);
 														}
 														break;
 													}
-													else if (ground[i + r*columns] == 2 || ground[i + r*columns] == 0)
+													else if (ground[i + r*columns] == GROUND_GROUND || ground[i + r*columns] == GROUND_UNKNOWN)
 														break;
 												}
 												break;
@@ -1509,16 +1505,16 @@ public class OBTEDORProcessing
 												for (int i = start+1; i < columns; i++)
 												{
 													int b = glyphs.blockAt(i, r, false);
-													if ((b & 4080) == neo)
+													if ((b & BLOCK_INSIDE) == insideMark)
 													{
-														if ((b & 15) != 15)
+														if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 														{
 															distance = i - c;
 															glyphs.stampInsideBlockAt(i, r, 0);
 														}
 														break;
 													}
-													else if (ground[i + r*columns] == 2)
+													else if (ground[i + r*columns] == GROUND_GROUND)
 														break;
 												}
 												break;
@@ -1539,13 +1535,13 @@ public class OBTEDORProcessing
 						cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 					}
 				}
-				else if (outlines == 15)			// jump-trigger spring
+				else if (outlines == BLOCK_OUTLINED)			// jump-trigger spring
 				{
-					ground[c + r * columns] = 8;
+					ground[c + r * columns] = GROUND_GROUND_TEMPORARILY;
 					
 					OBTEDOR.Direction dir = OBTEDOR.Direction.Direction_Up;
-					int distance = 10;
-					switch (neo)
+					int distance = DEFAULT_SPRING_LAUNCHER_DISTANCE;
+					switch (insideMark)
 					{
 						case BLOCK_CARAT_LEFT:
 						{
@@ -1553,16 +1549,16 @@ public class OBTEDORProcessing
 							for (int i = c-1; i >= 0; i--)
 							{
 								int b = glyphs.blockAt(i, r, false);
-								if ((b & 4080) == neo)
+								if ((b & BLOCK_INSIDE) == insideMark)
 								{
-									if ((b & 15) != 15)
+									if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 									{
 										distance = c - i;
 										glyphs.stampInsideBlockAt(i, r, 0);
 									}
 									break;
 								}
-								else if (ground[i + r*columns] == 2 || ground[i + r*columns] == 0)
+								else if (ground[i + r*columns] == GROUND_GROUND || ground[i + r*columns] == GROUND_UNKNOWN)
 									break;
 							}
 							break;
@@ -1573,16 +1569,16 @@ public class OBTEDORProcessing
 							for (int i = c+1; i < columns; i++)
 							{
 								int b = glyphs.blockAt(i, r, false);
-								if ((b & 4080) == neo)
+								if ((b & BLOCK_INSIDE) == insideMark)
 								{
-									if ((b & 15) != 15)
+									if ((b & BLOCK_OUTSIDE) != BLOCK_OUTLINED)
 									{
 										distance = i - c;
 										glyphs.stampInsideBlockAt(i, r, 0);
 									}
 									break;
 								}
-								else if (ground[i + r*columns] == 2)
+								else if (ground[i + r*columns] == GROUND_GROUND)
 									break;
 							}
 							break;
@@ -1593,28 +1589,28 @@ public class OBTEDORProcessing
 					glyphs.stampInsideBlockAt(c, r, 0);
 				}
 			}
-			else if (ground[c + r * columns] == 0 && outlines == 0 && (neo == BLOCK_SLASH || neo == BLOCK_BACKSLASH))
+			else if (ground[c + r * columns] == GROUND_UNKNOWN && outlines == 0 && (insideMark == BLOCK_SLASH || insideMark == BLOCK_BACKSLASH))
 			{
-				if (neo == BLOCK_SLASH || neo == BLOCK_BACKSLASH)
+				if (insideMark == BLOCK_SLASH || insideMark == BLOCK_BACKSLASH)
 				{
 					int spikeCheck = glyphs.blockAt(c-1, r, false);
-					if ((spikeCheck & 4080) == neo)
+					if ((spikeCheck & BLOCK_INSIDE) == insideMark)
 						continue;
 					
 					spikeCheck = glyphs.blockAt(c+1, r, false);
-					if ((spikeCheck & 4080) == neo)
+					if ((spikeCheck & BLOCK_INSIDE) == insideMark)
 						continue;
 					
 					spikeCheck = glyphs.blockAt(c, r-1, false);
-					if ((spikeCheck & 4080) == neo)
+					if ((spikeCheck & BLOCK_INSIDE) == insideMark)
 						continue;
 					
 					spikeCheck = glyphs.blockAt(c, r+1, false);
-					if ((spikeCheck & 4080) == neo)
+					if ((spikeCheck & BLOCK_INSIDE) == insideMark)
 						continue;
 				}
 				
-				ground[c + r * columns] = 1;
+				ground[c + r * columns] = GROUND_AIR;
 				
 				if (c > 0)
 					cascadeAir(ref glyphs, ref ground, c-1, r, columns, rows);
@@ -1632,11 +1628,11 @@ public class OBTEDORProcessing
 		for (int c = 0; c < columns; c++)
 		for (int r = 0; r < rows; r++)
 		{
-			if (ground[c + r * columns] == 0)
+			if (ground[c + r * columns] == GROUND_UNKNOWN)
 			{
 				int block = glyphs.blockAt(c, r, false);
-				int block2 = (block & 4080);
-				if (block2 == BLOCK_SLASH || block2 == BLOCK_BACKSLASH)
+				int insideMark = (block & BLOCK_INSIDE);
+				if (insideMark == BLOCK_SLASH || insideMark == BLOCK_BACKSLASH)
 				{
 					cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
 					cascadeHazard(ref glyphs, ref ground, ref tiles, OBTEDOR.Tile.Fire_Point, c, r, columns, rows);
@@ -1665,15 +1661,15 @@ public class OBTEDORProcessing
                 for (int r = 0; r < rows; r++)
                 for (int c = 0; c < columns; c++)
                 {
-                    if (ground[c + r * columns] == 0)
+                    if (ground[c + r * columns] == GROUND_UNKNOWN)
                     {
                         int block = glyphs.blockAt(c, r, true);
             
                         // An edge with air on its other side means this cell is inside a shape, so
                         // it is ground.
-                        if ((block & 1) == 1 && c > 0 && ground[c-1 + r * columns] == 1)
+                        if ((block & BLOCK_LEFT) == BLOCK_LEFT && c > 0 && ground[c-1 + r * columns] == GROUND_AIR)
                             cascadedGround |= cascadeGround(ref glyphs, ref ground, c, r, columns, rows);
-                        else if ((block & 2) == 2 && c+1 < columns && ground[c+1 + r * columns] == 1)
+                        else if ((block & BLOCK_RIGHT) == BLOCK_RIGHT && c+1 < columns && ground[c+1 + r * columns] == GROUND_AIR)
                             cascadedGround |= cascadeGround(ref glyphs, ref ground, c, r, columns, rows);
                         else
                             progress++;
@@ -1694,7 +1690,7 @@ public class OBTEDORProcessing
                         bool possibleLeftWall = true;
                         for (int c = 0; c < columns; c++)
                         {
-                            if (ground[c + r * columns] != 0 || ground[c + (r-1) * columns] != 1 || (glyphs.blockAt(c, r, false) & BLOCK_TOP) != BLOCK_TOP)
+                            if (ground[c + r * columns] != GROUND_UNKNOWN || ground[c + (r-1) * columns] != GROUND_AIR || (glyphs.blockAt(c, r, false) & BLOCK_TOP) != BLOCK_TOP)
                             {
                                 possibleLeftWall = false;
                                 break;
@@ -1723,13 +1719,13 @@ public class OBTEDORProcessing
                         bool allLeftRight = true;
                         for (int c = 0; c < columns; c++)
                         {
-                            if (ground[c + r * columns] != 0)
+                            if (ground[c + r * columns] != GROUND_UNKNOWN)
                             {
                                 isHorizontalGround = false;
                                 break;
                             }
                             
-                            int block = glyphs.blockAt(c, r, true) & 15;
+                            int block = glyphs.blockAt(c, r, true) & BLOCK_OUTSIDE;
                             // Looks for a row whose cells carry only a top edge, with outer
                             // left/right edges allowed at the sheet's ends. If every cell also has
                             // a bottom edge, the row is a one-row band. Otherwise the band goes
@@ -1753,7 +1749,7 @@ public class OBTEDORProcessing
                             if (isVerticalWall)
                             {
                                 for (int c = 0; c < columns; c++)
-                                    ground[c + r * columns] = 2;
+                                    ground[c + r * columns] = GROUND_GROUND;
         
                                 cascadedVerticalWall = true;
                                 break;
@@ -1767,13 +1763,13 @@ public class OBTEDORProcessing
                                     
                                     for (int c = 0; c < columns; c++)
                                     {
-                                        if (ground[c + r1 * columns] != 0)
+                                        if (ground[c + r1 * columns] != GROUND_UNKNOWN)
                                         {
                                             isHorizontalGround = false;
                                             break;
                                         }
 
-                                        int block = glyphs.blockAt(c, r1, true) & 15;
+                                        int block = glyphs.blockAt(c, r1, true) & BLOCK_OUTSIDE;
                                         if (block == 0 || (c == 0 && block == 1) || (c == columns-1 && block == 2))
                                             isVerticalWall = false;
                                         else if ((block & 11) != BLOCK_BOTTOM)
@@ -1793,7 +1789,7 @@ public class OBTEDORProcessing
                                     {
                                         for (int rr = firstR; rr <= r1; rr++)
                                         for (int c = 0; c < columns; c++)
-                                            ground[c + rr * columns] = 2;
+                                            ground[c + rr * columns] = GROUND_GROUND;
                                             
                                         cascadedVerticalWall = true;
                                         break;
@@ -1812,13 +1808,13 @@ public class OBTEDORProcessing
                             bool isHorizontalGround = true;
                             for (int c = 0; c < columns; c++)
                             {
-                                if (ground[c + r * columns] != 0)
+                                if (ground[c + r * columns] != GROUND_UNKNOWN)
                                 {
                                     isHorizontalGround = false;
                                     break;
                                 }
                                 
-                                int block = glyphs.blockAt(c, r, true) & 15;
+                                int block = glyphs.blockAt(c, r, true) & BLOCK_OUTSIDE;
                                 if (block == 0 || (c == 0 && block == 1) || (c == columns-1 && block == 2))
                                 {
                                     isHorizontalGround = false;
@@ -1837,7 +1833,7 @@ public class OBTEDORProcessing
                             if (isHorizontalGround)
                             {
                                 for (int c = 0; c < columns; c++)
-                                    ground[c + r * columns] = 2;
+                                    ground[c + r * columns] = GROUND_GROUND;
                                   
                                 cascadedVerticalWall = true;
                             }
@@ -1866,9 +1862,9 @@ public class OBTEDORProcessing
                             int endR = -1;
                             for (int r = 0; r < rows; r++)
                             {
-                                if (ground[c + r * columns] == 0)
+                                if (ground[c + r * columns] == GROUND_UNKNOWN)
                                 {
-                                    if (ground[c-1 + r * columns] == 4 || (ground[c-1 + r * columns] == 8 && tiles.TileAtColumnRow(c-1, r) == OBTEDOR.Tile.HiddenWall_Center))
+                                    if (ground[c-1 + r * columns] == GROUND_HAZARD || (ground[c-1 + r * columns] == GROUND_GROUND_TEMPORARILY && tiles.TileAtColumnRow(c-1, r) == OBTEDOR.Tile.HiddenWall_Center))
                                     {
                                         int block = glyphs.blockAt(c, r, true);
                                     
@@ -1892,7 +1888,7 @@ public class OBTEDORProcessing
                                     {
                                         for (int rowScanLoc = startR; rowScanLoc <= endR; rowScanLoc++)
                                         {
-                                            if (ground[columnScanLoc + rowScanLoc * columns] == 0)
+                                            if (ground[columnScanLoc + rowScanLoc * columns] == GROUND_UNKNOWN)
                                             {
                                                 int blockScan = glyphs.blockAt(columnScanLoc, rowScanLoc, true);
                                                 
@@ -1903,7 +1899,7 @@ public class OBTEDORProcessing
                                                 if (rowScanLoc != startR && rowScanLoc != endR && (blockScan & (BLOCK_TOP|BLOCK_BOTTOM)) != 0)
                                                     abortRightScan = true;
                                             
-                                                if (ground[columnScanLoc+1 + rowScanLoc * columns] == 4 || (ground[columnScanLoc+1 + rowScanLoc * columns] == 8 && tiles.TileAtColumnRow(columnScanLoc+1, rowScanLoc) == OBTEDOR.Tile.HiddenWall_Center))
+                                                if (ground[columnScanLoc+1 + rowScanLoc * columns] == GROUND_HAZARD || (ground[columnScanLoc+1 + rowScanLoc * columns] == GROUND_GROUND_TEMPORARILY && tiles.TileAtColumnRow(columnScanLoc+1, rowScanLoc) == OBTEDOR.Tile.HiddenWall_Center))
                                                 {
                                                     if (newColumnEnd != columnScanLoc)
                                                     {
@@ -1937,7 +1933,7 @@ public class OBTEDORProcessing
                                     {
                                         for (int columnScanLoc = c; columnScanLoc <= newColumnEnd; columnScanLoc++)
                                             for (int rowScanLoc = startR; rowScanLoc <= endR; rowScanLoc++)
-                                            ground[columnScanLoc + rowScanLoc * columns] = 2;
+                                            ground[columnScanLoc + rowScanLoc * columns] = GROUND_GROUND;
         
         
                                         cascadedMiddleVertical = true;
@@ -1961,17 +1957,17 @@ public class OBTEDORProcessing
                 for (int r = 0; r < rows; r++)
                 for (int c = 0; c < columns; c++)
                 {
-                    if (ground[c + r * columns] == 0)
+                    if (ground[c + r * columns] == GROUND_UNKNOWN)
                     {
                         int block = glyphs.blockAt(c, r, true);
             
-                        if ((block & BLOCK_TOP) == BLOCK_TOP && r > 0 && ground[c + (r-1) * columns] == 2)
+                        if ((block & BLOCK_TOP) == BLOCK_TOP && r > 0 && ground[c + (r-1) * columns] == GROUND_GROUND)
                             cascadedGround |= cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
-                        else if ((block & BLOCK_LEFT) == BLOCK_LEFT && c > 0 && ground[c-1 + r * columns] == 2)
+                        else if ((block & BLOCK_LEFT) == BLOCK_LEFT && c > 0 && ground[c-1 + r * columns] == GROUND_GROUND)
                             cascadedGround |= cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
-                        else if ((block & BLOCK_BOTTOM) == BLOCK_BOTTOM && r+1 < rows && ground[c + (r+1) * columns] == 2)
+                        else if ((block & BLOCK_BOTTOM) == BLOCK_BOTTOM && r+1 < rows && ground[c + (r+1) * columns] == GROUND_GROUND)
                             cascadedGround |= cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
-                        else if ((block & BLOCK_RIGHT) == BLOCK_RIGHT && c+1 < columns && ground[c+1 + r * columns] == 2)
+                        else if ((block & BLOCK_RIGHT) == BLOCK_RIGHT && c+1 < columns && ground[c+1 + r * columns] == GROUND_GROUND)
                             cascadedGround |= cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
                         else
                             progress++;
@@ -1991,7 +1987,7 @@ public class OBTEDORProcessing
                     bool stillCascading = false;
                     for (int r = 0; r < rows; r++)
                     for (int c = 0; c < columns && !stillCascading; c++)
-                        if (ground[c + r * columns] == 0)
+                        if (ground[c + r * columns] == GROUND_UNKNOWN)
                         {
                             cascadeAir(ref glyphs, ref ground, c, r, columns, rows);
                             progress++;
@@ -2015,12 +2011,12 @@ public class OBTEDORProcessing
                     bool allRight = true;
                     for (int c = 0; c < columns; c++)
                     {
-                        if (ground[c + r * columns] != 0)
+                        if (ground[c + r * columns] != GROUND_UNKNOWN)
                         {
                             possibleRightWall = false;
                             break;
                         }
-                        int block = glyphs.blockAt(c, r, true) & 15;
+                        int block = glyphs.blockAt(c, r, true) & BLOCK_OUTSIDE;
                         if ((block & 11) != BLOCK_BOTTOM && !(c == 0 && (block & 11) == (BLOCK_BOTTOM|BLOCK_LEFT)) && !(c == columns-1 && (block & 11) == (BLOCK_BOTTOM|BLOCK_RIGHT)))
                         {
                             allRight = false;
@@ -2038,7 +2034,7 @@ public class OBTEDORProcessing
                         if (hasRight)
                         {
                             for (int c = 0; c < columns; c++)
-                                ground[c + r * columns] = 2;
+                                ground[c + r * columns] = GROUND_GROUND;
     
                             cascadedRight = true;
                             break;
@@ -2051,12 +2047,12 @@ public class OBTEDORProcessing
                                 possibleRightWall = true;
                                 for (int c = 0; c < columns; c++)
                                 {
-                                    if (ground[c + r1 * columns] != 0)
+                                    if (ground[c + r1 * columns] != GROUND_UNKNOWN)
                                     {
                                         possibleRightWall = false;
                                         break;
                                     }
-                                    int block = glyphs.blockAt(c, r1, true) & 15;
+                                    int block = glyphs.blockAt(c, r1, true) & BLOCK_OUTSIDE;
                                     if (block == 0 || (c == 0 && block == 1) || (c == columns-1 && block == 2))
                                         hasRight = false;
                                     else if ((block & 7) != BLOCK_TOP)
@@ -2076,7 +2072,7 @@ public class OBTEDORProcessing
                                 {
                                     for (int rr = r1; rr <= firstR; rr++)
                                     for (int c = 0; c < columns; c++)
-                                        ground[c + rr * columns] = 2;
+                                        ground[c + rr * columns] = GROUND_GROUND;
                                         
                                     cascadedRight = true;
                                     break;
@@ -2099,8 +2095,8 @@ public class OBTEDORProcessing
             for (int r = 0; r < rows; r++)
 	        for (int c = 0; c < columns; c++)
             {
-                if (ground[c + r * columns] == 0)
-                    ground[c + r * columns] = 1;
+                if (ground[c + r * columns] == GROUND_UNKNOWN)
+                    ground[c + r * columns] = GROUND_AIR;
             }
         }
 		
@@ -2132,7 +2128,7 @@ public class OBTEDORProcessing
 		{
 			if (sheet.TileAtColumnRow(c, r) == OBTEDOR.Tile.Empty)
 			{
-				if (ground[c + r * columns] == 2)
+				if (ground[c + r * columns] == GROUND_GROUND)
 					sheet.SetTileAtColumnRow(OBTEDOR.Tile.Ground_Point, c, r);
 				else
 					sheet.SetTileAtColumnRow(OBTEDOR.Tile.Empty, c, r);
@@ -2158,10 +2154,10 @@ public class OBTEDORProcessing
 					bool betweenSpikes = false;
 					OBTEDOR.Tile newTile = OBTEDOR.Tile.Empty;
 					
-					if (r+1 == rows || ((block & BLOCK_BOTTOM) == BLOCK_BOTTOM && ground[c + (r+1) * columns] == 2))
+					if (r+1 == rows || ((block & BLOCK_BOTTOM) == BLOCK_BOTTOM && ground[c + (r+1) * columns] == GROUND_GROUND))
 						newTile = OBTEDOR.Tile.Spike_WallBelow;
 						
-					if (r == 0 || ((block & BLOCK_TOP) == BLOCK_TOP && ground[c + (r-1) * columns] == 2))
+					if (r == 0 || ((block & BLOCK_TOP) == BLOCK_TOP && ground[c + (r-1) * columns] == GROUND_GROUND))
 					{
 						if (newTile == OBTEDOR.Tile.Empty)
 							newTile = OBTEDOR.Tile.Spike_WallAbove;
@@ -2169,7 +2165,7 @@ public class OBTEDORProcessing
 							betweenSpikes = true;
 					}
 					
-					if (c == 0 || ((block & BLOCK_LEFT) == BLOCK_LEFT && ground[c-1 + r * columns] == 2))
+					if (c == 0 || ((block & BLOCK_LEFT) == BLOCK_LEFT && ground[c-1 + r * columns] == GROUND_GROUND))
 					{
 						if (newTile == OBTEDOR.Tile.Empty)
 							newTile = OBTEDOR.Tile.Spike_WallLeft;
@@ -2177,7 +2173,7 @@ public class OBTEDORProcessing
 							betweenSpikes = true;
 					}
 					
-					if (c+1 == columns || ((block & BLOCK_RIGHT) == BLOCK_RIGHT && ground[c+1 + r * columns] == 2))
+					if (c+1 == columns || ((block & BLOCK_RIGHT) == BLOCK_RIGHT && ground[c+1 + r * columns] == GROUND_GROUND))
 					{
 						if (newTile == OBTEDOR.Tile.Empty)
 							newTile = OBTEDOR.Tile.Spike_WallRight;
@@ -2202,17 +2198,17 @@ public class OBTEDORProcessing
 						sheet.SetTileAtColumnRow(newTile, c, r);
 				}
 			}
-			else if (tile == OBTEDOR.Tile.Empty && ground[c + r * columns] == 1)
+			else if (tile == OBTEDOR.Tile.Empty && ground[c + r * columns] == GROUND_AIR)
 			{
 				int block = glyphs.blockAt(c, r, true);
-				int block2 = block & 4080;
-				if (block2 == BLOCK_SLASH)
+				int insideMark = block & BLOCK_INSIDE;
+				if (insideMark == BLOCK_SLASH)
 				{
 					// SLASH and BACKSLASH both become lava stamps; the two kinds are not kept
 					// apart in stamp mode.
 					glyphs.setBlockAt(c, r, BLOCK_LAVA_STAMP);
 				}
-				else if (block2 == BLOCK_BACKSLASH)
+				else if (insideMark == BLOCK_BACKSLASH)
 				{
 					glyphs.setBlockAt(c, r, BLOCK_LAVA_STAMP);
 				}
@@ -2240,10 +2236,10 @@ public class OBTEDORProcessing
 			else
 			{
 				int block = rawGlyphs.blockAt(c, r, false);
-				if ((block & 4080) == BLOCK_SLASH || (block & 4080) == BLOCK_BACKSLASH)
+				if ((block & BLOCK_INSIDE) == BLOCK_SLASH || (block & BLOCK_INSIDE) == BLOCK_BACKSLASH)
 					block = BLOCK_LAVA_STAMP;
-				else if ((block & 15) != 15 && (block & 15) != 0)
-					block &= 4080;
+				else if ((block & BLOCK_OUTSIDE) != BLOCK_OUTLINED && (block & BLOCK_OUTSIDE) != 0)
+					block &= BLOCK_INSIDE;
 				glyphs.setBlockAt(c, r, block);
 			}
 		}
@@ -2262,7 +2258,7 @@ public class OBTEDORProcessing
 		{
 			OBTEDOR.Tile tile = tiles.TileAtColumnRow(c, r);
 			if (tile == OBTEDOR.Tile.HiddenWall_Center)
-				ground[c + r * columns] = 2;
+				ground[c + r * columns] = GROUND_GROUND;
 		}
 	}
 	
@@ -2280,62 +2276,62 @@ public class OBTEDORProcessing
 			OBTEDOR.Tile tile = tiles.TileAtColumnRow(c, r);
 			if (tile == OBTEDOR.Tile.Empty)
 			{
-				if (ground[c + r * columns] == 1)				// air
+				if (ground[c + r * columns] == GROUND_AIR)				// air
 					tiles.SetTileAtColumnRow(OBTEDOR.Tile.Empty, c, r);
-				else if (ground[c + r * columns] == 16)			// temporarily air
+				else if (ground[c + r * columns] == GROUND_AIR_TEMPORARILY)			// temporarily air
 					tiles.SetTileAtColumnRow(OBTEDOR.Tile.Empty, c, r);
-				else if (ground[c + r * columns] == 8)			// temporarily ground
+				else if (ground[c + r * columns] == GROUND_GROUND_TEMPORARILY)			// temporarily ground
 					tiles.SetTileAtColumnRow(OBTEDOR.Tile.Empty, c, r);
-				else if (ground[c + r * columns] == 2)
+				else if (ground[c + r * columns] == GROUND_GROUND)
 				{
 					int block = glyphs.blockAt(c, r, true);
-					int block2 = (block & 4080);
-					if (block2 == BLOCK_SLASH)
+					int insideMark = (block & BLOCK_INSIDE);
+					if (insideMark == BLOCK_SLASH)
 						cascadeHazard(ref glyphs, ref ground, ref tiles, OBTEDOR.Tile.Fire_Point, c, r, columns, rows);
-					else if (block2 == BLOCK_BACKSLASH)
+					else if (insideMark == BLOCK_BACKSLASH)
 						cascadeHazard(ref glyphs, ref ground, ref tiles, OBTEDOR.Tile.Fire_Point, c, r, columns, rows);
 					else
 					{
 						int tileCheck = 0;
 						// Hidden-wall marks ignore drawn edges and join every ground neighbour.
-						if (block2 == BLOCK_DOUBLE_VERTICAL)
+						if (insideMark == BLOCK_DOUBLE_VERTICAL)
 						{
-							if (c > 0 && ground[c-1 + r * columns] == 2)
+							if (c > 0 && ground[c-1 + r * columns] == GROUND_GROUND)
 							{
 								tileCheck = tileCheck | BLOCK_LEFT;
-								if (r > 0 && ground[c-1 + (r-1) * columns] == 2)
+								if (r > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-								if (r+1 < rows && ground[c-1 + (r+1) * columns] == 2)
+								if (r+1 < rows && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
 							}
-							if (c+1 < columns && ground[c+1 + r * columns] == 2)
+							if (c+1 < columns && ground[c+1 + r * columns] == GROUND_GROUND)
 							{
 								tileCheck = tileCheck | BLOCK_RIGHT;
-								if (r > 0 && ground[c+1 + (r-1) * columns] == 2)
+								if (r > 0 && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
-								if (r+1 < rows && ground[c+1 + (r+1) * columns] == 2)
+								if (r+1 < rows && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 							}
-							if (r > 0 && ground[c + (r-1) * columns] == 2)
+							if (r > 0 && ground[c + (r-1) * columns] == GROUND_GROUND)
 							{
 								tileCheck = tileCheck | BLOCK_TOP;
-								if (c > 0 && ground[c-1 + (r-1) * columns] == 2)
+								if (c > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-								if (c+1 < columns && ground[c+1 + (r-1) * columns] == 2)
+								if (c+1 < columns && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
 							}
-							if (r+1 < rows && ground[c + (r+1) * columns] == 2)
+							if (r+1 < rows && ground[c + (r+1) * columns] == GROUND_GROUND)
 							{
 								tileCheck = tileCheck | BLOCK_BOTTOM;
-								if (c > 0 && ground[c-1 + (r+1) * columns] == 2)
+								if (c > 0 && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
-								if (c+1 < columns && ground[c+1 + (r+1) * columns] == 2)
+								if (c+1 < columns && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 									tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 							}
 						}
 						else
 						{
-							if (c > 0 && ground[c-1 + r * columns] == 2)
+							if (c > 0 && ground[c-1 + r * columns] == GROUND_GROUND)
 							{
 								// A diagonal counts only if the orthogonal neighbour on that side
 								// is connected and the diagonal is not cut off by the neighbour's
@@ -2345,20 +2341,20 @@ public class OBTEDORProcessing
 									tileCheck = tileCheck | BLOCK_LEFT;
 									if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c-1, r)))
 									{
-										if (r > 0 && ground[c-1 + (r-1) * columns] == 2)
+										if (r > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-										if (r+1 < rows && ground[c-1 + (r+1) * columns] == 2)
+										if (r+1 < rows && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
 									}
 									else
 									{
 										int blockL = glyphs.blockAt(c-1, r, true);
-										if (r > 0 && ground[c-1 + (r-1) * columns] == 2)
+										if (r > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 										{
 											if ((blockL & BLOCK_TOP) != BLOCK_TOP || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c-1, r-1)))
 												tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
 										}
-										if (r+1 < rows && ground[c-1 + (r+1) * columns] == 2)
+										if (r+1 < rows && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 										{
 											if ((blockL & BLOCK_BOTTOM) != BLOCK_BOTTOM || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c-1, r+1)))
 												tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
@@ -2366,27 +2362,27 @@ public class OBTEDORProcessing
 									}
 								}
 							}
-							if (c+1 < columns && ground[c+1 + r * columns] == 2)
+							if (c+1 < columns && ground[c+1 + r * columns] == GROUND_GROUND)
 							{
 								if ((block & BLOCK_RIGHT) != BLOCK_RIGHT || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r)))
 								{
 									tileCheck = tileCheck | BLOCK_RIGHT;
 									if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r)))
 									{
-										if (r > 0 && ground[c+1 + (r-1) * columns] == 2)
+										if (r > 0 && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
-										if (r+1 < rows && ground[c+1 + (r+1) * columns] == 2)
+										if (r+1 < rows && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 									}
 									else
 									{
 										int blockR = glyphs.blockAt(c+1, r, true);
-										if (r > 0 && ground[c+1 + (r-1) * columns] == 2)
+										if (r > 0 && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 										{
 											if ((blockR & BLOCK_TOP) != BLOCK_TOP || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r-1)))
 												tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
 										}
-										if (r+1 < rows && ground[c+1 + (r+1) * columns] == 2)
+										if (r+1 < rows && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 										{
 											if ((blockR & BLOCK_BOTTOM) != BLOCK_BOTTOM || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r+1)))
 												tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
@@ -2394,27 +2390,27 @@ public class OBTEDORProcessing
 									}
 								}
 							}
-							if (r > 0 && ground[c + (r-1) * columns] == 2)
+							if (r > 0 && ground[c + (r-1) * columns] == GROUND_GROUND)
 							{
 								if ((block & BLOCK_TOP) != BLOCK_TOP || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c, r-1)))
 								{
 									tileCheck = tileCheck | BLOCK_TOP;
 									if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c, r-1)))
 									{
-										if (c > 0 && ground[c-1 + (r-1) * columns] == 2)
+										if (c > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-										if (c+1 < columns && ground[c+1 + (r-1) * columns] == 2)
+										if (c+1 < columns && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
 									}
 									else
 									{
 										int blockU = glyphs.blockAt(c, r-1, true);
-										if (c > 0 && ground[c-1 + (r-1) * columns] == 2)
+										if (c > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 										{
 											if ((blockU & BLOCK_LEFT) != BLOCK_LEFT || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c-1, r-1)))
 												tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
 										}
-										if (c+1 < columns && ground[c+1 + (r-1) * columns] == 2)
+										if (c+1 < columns && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 										{
 											if ((blockU & BLOCK_RIGHT) != BLOCK_RIGHT || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r-1)))
 												tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
@@ -2422,27 +2418,27 @@ public class OBTEDORProcessing
 									}
 								}
 							}
-							if (r+1 < rows && ground[c + (r+1) * columns] == 2)
+							if (r+1 < rows && ground[c + (r+1) * columns] == GROUND_GROUND)
 							{
 								if ((block & BLOCK_BOTTOM) != BLOCK_BOTTOM || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c, r+1)))
 								{
 									tileCheck = tileCheck | BLOCK_BOTTOM;
 									if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c, r+1)))
 									{
-										if (c > 0 && ground[c-1 + (r+1) * columns] == 2)
+										if (c > 0 && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
-										if (c+1 < columns && ground[c+1 + (r+1) * columns] == 2)
+										if (c+1 < columns && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 											tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 									}
 									else
 									{
 										int blockD = glyphs.blockAt(c, r+1, true);
-										if (c > 0 && ground[c-1 + (r+1) * columns] == 2)
+										if (c > 0 && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 										{
 											if ((blockD & BLOCK_LEFT) != BLOCK_LEFT || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c-1, r+1)))
 												tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
 										}
-										if (c+1 < columns && ground[c+1 + (r+1) * columns] == 2)
+										if (c+1 < columns && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 										{
 											if ((blockD & BLOCK_RIGHT) != BLOCK_RIGHT || OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r+1)))
 												tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
@@ -2460,79 +2456,79 @@ public class OBTEDORProcessing
 				int block = glyphs.blockAt(c, r, true);
 				int tileCheck = 0;
 				
-				if (c > 0 && ground[c-1 + r * columns] == 2)
+				if (c > 0 && ground[c-1 + r * columns] == GROUND_GROUND)
 				{
 					tileCheck = tileCheck | BLOCK_LEFT;
 					if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c-1, r)))
 					{
-						if (r > 0 && ground[c-1 + (r-1) * columns] == 2)
+						if (r > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-						if (r+1 < rows && ground[c-1 + (r+1) * columns] == 2)
+						if (r+1 < rows && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
 					}
 					else
 					{
 						int blockL = glyphs.blockAt(c-1, r, true);
-						if (r > 0 && ground[c-1 + (r-1) * columns] == 2)
+						if (r > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-						if (r+1 < rows && ground[c-1 + (r+1) * columns] == 2)
+						if (r+1 < rows && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
 					}
 				}
-				if (c+1 < columns && ground[c+1 + r * columns] == 2)
+				if (c+1 < columns && ground[c+1 + r * columns] == GROUND_GROUND)
 				{
 					tileCheck = tileCheck | BLOCK_RIGHT;
 					if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c+1, r)))
 					{
-						if (r > 0 && ground[c+1 + (r-1) * columns] == 2)
+						if (r > 0 && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
-						if (r+1 < rows && ground[c+1 + (r+1) * columns] == 2)
+						if (r+1 < rows && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 					}
 					else
 					{
 						int blockR = glyphs.blockAt(c+1, r, true);
-						if (r > 0 && ground[c+1 + (r-1) * columns] == 2)
+						if (r > 0 && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
-						if (r+1 < rows && ground[c+1 + (r+1) * columns] == 2)
+						if (r+1 < rows && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 					}
 				}
-				if (r > 0 && ground[c + (r-1) * columns] == 2)
+				if (r > 0 && ground[c + (r-1) * columns] == GROUND_GROUND)
 				{
 					tileCheck = tileCheck | BLOCK_TOP;
 					if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c, r-1)))
 					{
-						if (c > 0 && ground[c-1 + (r-1) * columns] == 2)
+						if (c > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-						if (c+1 < columns && ground[c+1 + (r-1) * columns] == 2)
+						if (c+1 < columns && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
 					}
 					else
 					{
 						int blockU = glyphs.blockAt(c, r-1, true);
-						if (c > 0 && ground[c-1 + (r-1) * columns] == 2)
+						if (c > 0 && ground[c-1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_LEFT;
-						if (c+1 < columns && ground[c+1 + (r-1) * columns] == 2)
+						if (c+1 < columns && ground[c+1 + (r-1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_TOP_RIGHT;
 					}
 				}
-				if (r+1 < rows && ground[c + (r+1) * columns] == 2)
+				if (r+1 < rows && ground[c + (r+1) * columns] == GROUND_GROUND)
 				{
 					tileCheck = tileCheck | BLOCK_BOTTOM;
 					if (OBTEDOR.Utilities.Tile_IsHidden(tiles.TileAtColumnRow(c, r+1)))
 					{
-						if (c > 0 && ground[c-1 + (r+1) * columns] == 2)
+						if (c > 0 && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
-						if (c+1 < columns && ground[c+1 + (r+1) * columns] == 2)
+						if (c+1 < columns && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 					}
 					else
 					{
 						int blockD = glyphs.blockAt(c, r+1, true);
-						if (c > 0 && ground[c-1 + (r+1) * columns] == 2)
+						if (c > 0 && ground[c-1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_LEFT;
-						if (c+1 < columns && ground[c+1 + (r+1) * columns] == 2)
+						if (c+1 < columns && ground[c+1 + (r+1) * columns] == GROUND_GROUND)
 							tileCheck = tileCheck | NEIGHBOR_BOTTOM_RIGHT;
 					}
 				}
@@ -2555,12 +2551,12 @@ public class OBTEDORProcessing
 		for (int c = 0; c < columns; c++)
 		{
 			int block = glyphs.blockAt(c, r, true);
-			int block2 = block & 4080;
+			int insideMark = block & BLOCK_INSIDE;
 			
-			if (block2 == BLOCK_CARAT_UP)
+			if (insideMark == BLOCK_CARAT_UP)
 			{
 				int blockLeft = glyphs.blockAt(c-1, r, true);
-				if ((blockLeft & 4080) == BLOCK_CARAT_UP)
+				if ((blockLeft & BLOCK_INSIDE) == BLOCK_CARAT_UP)
 					continue;
 
 				// largestLeft is the last column of the caret run. While scanning, it narrows to
@@ -2569,7 +2565,7 @@ public class OBTEDORProcessing
 				for (int i = c+1; i < columns; i++)
 				{
 					int testBlock = glyphs.blockAt(i, r, false);
-					if ((testBlock & 4080) != BLOCK_CARAT_UP)
+					if ((testBlock & BLOCK_INSIDE) != BLOCK_CARAT_UP)
 					{
 						largestLeft = i - 1;
 						break;
@@ -2591,7 +2587,7 @@ public class OBTEDORProcessing
 						// Every cell of a candidate shape must be ground with a top edge on its
 						// first row. Side edges must close the shape exactly at the run's ends,
 						// and the shape ends on the first row where every cell has a bottom edge.
-						if (ground[cc + rr*columns] == 2)
+						if (ground[cc + rr*columns] == GROUND_GROUND)
 						{
 							if (pastGround)
 							{
@@ -2686,7 +2682,7 @@ public class OBTEDORProcessing
 							int rightBound = Math.Min(columns-1, largestLeft);
 							for (int cc = leftBound; cc <= rightBound; cc++)
 							{
-								if (ground[cc + rr*columns] == 2)
+								if (ground[cc + rr*columns] == GROUND_GROUND)
 								{
 									int blockGround = glyphs.blockAt(cc, rr, true);
 									if ((blockGround & BLOCK_TOP) != BLOCK_TOP)
@@ -2776,24 +2772,24 @@ public class OBTEDORProcessing
 
 						for (int cc = c; cc <= largestLeft; cc++)
 						for (int rr = firstFloor; rr <= lastFloor; rr++)
-							ground[cc + rr * columns] = 16;
+							ground[cc + rr * columns] = GROUND_AIR_TEMPORARILY;
 					}
 					
 					for (int cc = c; cc <= largestLeft; cc++)
 						glyphs.stampInsideBlockAt(cc, r, 0);
 				}
 			}
-			else if (block2 == BLOCK_CARAT_DOWN)
+			else if (insideMark == BLOCK_CARAT_DOWN)
 			{
 				int blockLeft = glyphs.blockAt(c-1, r, false);
-				if ((blockLeft & 4080) == BLOCK_CARAT_DOWN)
+				if ((blockLeft & BLOCK_INSIDE) == BLOCK_CARAT_DOWN)
 					continue;
 
 				int largestLeft = columns - 1;
 				for (int i = c+1; i < columns; i++)
 				{
 					int testBlock = glyphs.blockAt(i, r, false);
-					if ((testBlock & 4080) != BLOCK_CARAT_DOWN)
+					if ((testBlock & BLOCK_INSIDE) != BLOCK_CARAT_DOWN)
 					{
 						largestLeft = i - 1;
 						break;
@@ -2812,7 +2808,7 @@ public class OBTEDORProcessing
 					bool hasBottom = false;
 					for (int cc = c; cc <= largestLeft; cc++)
 					{
-						if (ground[cc + rr*columns] == 2)
+						if (ground[cc + rr*columns] == GROUND_GROUND)
 						{
 							if (pastGround)
 							{
@@ -2904,7 +2900,7 @@ public class OBTEDORProcessing
 							int rightBound = Math.Min(columns-1, largestLeft);
 							for (int cc = leftBound; cc <= rightBound; cc++)
 							{
-								if (ground[cc + rr*columns] == 2)
+								if (ground[cc + rr*columns] == GROUND_GROUND)
 								{
 									int blockGround = glyphs.blockAt(cc, rr, true);
 									if ((blockGround & BLOCK_BOTTOM) != BLOCK_BOTTOM)
@@ -2992,24 +2988,24 @@ public class OBTEDORProcessing
 
 						for (int cc = c; cc <= largestLeft; cc++)
 						for (int rr = lastFloor; rr <= firstFloor; rr++)
-							ground[cc + rr * columns] = 16;
+							ground[cc + rr * columns] = GROUND_AIR_TEMPORARILY;
 					}
 					
 					for (int cc = c; cc <= largestLeft; cc++)
 						glyphs.stampInsideBlockAt(cc, r, 0);
 				}
 			}
-			else if (block2 == BLOCK_CARAT_LEFT)
+			else if (insideMark == BLOCK_CARAT_LEFT)
 			{
 				int blockUpper = glyphs.blockAt(c, r-1, true);
-				if ((blockUpper & 4080) == BLOCK_CARAT_LEFT)
+				if ((blockUpper & BLOCK_INSIDE) == BLOCK_CARAT_LEFT)
 					continue;
 
 				int lowestUp = rows - 1;
 				for (int i = r+1; i < rows; i++)
 				{
 					int testBlock = glyphs.blockAt(c, i, false);
-					if ((testBlock & 4080) != BLOCK_CARAT_LEFT)
+					if ((testBlock & BLOCK_INSIDE) != BLOCK_CARAT_LEFT)
 					{
 						lowestUp = i - 1;
 						break;
@@ -3028,7 +3024,7 @@ public class OBTEDORProcessing
 					bool hasRight = false;
 					for (int rr = r; rr <= lowestUp; rr++)
 					{
-						if (ground[cc + rr*columns] == 2)
+						if (ground[cc + rr*columns] == GROUND_GROUND)
 						{
 							if (pastGround)
 							{
@@ -3120,7 +3116,7 @@ public class OBTEDORProcessing
 							int rightBound = Math.Min(rows-1, lowestUp);
 							for (int rr = leftBound; rr <= rightBound; rr++)
 							{
-								if (ground[cc + rr*columns] == 2)
+								if (ground[cc + rr*columns] == GROUND_GROUND)
 								{
 									int blockGround = glyphs.blockAt(cc, rr, true);
 									if ((blockGround & BLOCK_LEFT) != BLOCK_LEFT)
@@ -3204,27 +3200,27 @@ public class OBTEDORProcessing
 
 						for (int cc = firstFloor; cc <= lastFloor; cc++)
 						for (int rr = r; rr <= lowestUp; rr++)
-							ground[cc + rr * columns] = 16;
+							ground[cc + rr * columns] = GROUND_AIR_TEMPORARILY;
 					}
 					
 					for (int rr = r; rr <= lowestUp; rr++)
 						glyphs.stampInsideBlockAt(c, rr, 0);
 				}
 			}
-			else if (block2 == BLOCK_CARAT_RIGHT)
+			else if (insideMark == BLOCK_CARAT_RIGHT)
 			{
 				bool isPlatform = true;
 				
 				int blockUpper = 0;
 					blockUpper = glyphs.blockAt(c, r-1, true);
-					if ((blockUpper & 4080) == BLOCK_CARAT_RIGHT)
+					if ((blockUpper & BLOCK_INSIDE) == BLOCK_CARAT_RIGHT)
 						continue;
 
 				int lowestUp = rows - 1;
 				for (int i = r+1; i < rows; i++)
 				{
 					int testBlock = glyphs.blockAt(c, i, false);
-					if ((testBlock & 4080) != BLOCK_CARAT_RIGHT)
+					if ((testBlock & BLOCK_INSIDE) != BLOCK_CARAT_RIGHT)
 					{
 						lowestUp = i - 1;
 						break;
@@ -3242,7 +3238,7 @@ public class OBTEDORProcessing
 					bool hasLeft = false;
 					for (int rr = r; rr <= lowestUp; rr++)
 					{
-						if (ground[cc + rr*columns] == 2)
+						if (ground[cc + rr*columns] == GROUND_GROUND)
 						{
 							if (pastGround)
 							{
@@ -3334,7 +3330,7 @@ public class OBTEDORProcessing
 							int rightBound = Math.Min(rows-1, lowestUp);
 							for (int rr = leftBound; rr <= rightBound; rr++)
 							{
-								if (ground[cc + rr*columns] == 2)
+								if (ground[cc + rr*columns] == GROUND_GROUND)
 								{
 									int blockGround = glyphs.blockAt(cc, rr, true);
 									if ((blockGround & BLOCK_RIGHT) != BLOCK_RIGHT)
@@ -3418,7 +3414,7 @@ public class OBTEDORProcessing
 
 						for (int cc = lastFloor; cc <= firstFloor; cc++)
 						for (int rr = r; rr <= lowestUp; rr++)
-							ground[cc + rr * columns] = 16;
+							ground[cc + rr * columns] = GROUND_AIR_TEMPORARILY;
 					}
 					
 					for (int rr = r; rr <= lowestUp; rr++)
@@ -3455,10 +3451,10 @@ public class OBTEDORProcessing
 					bool betweenSpikes = false;
 					OBTEDOR.Tile newTile = OBTEDOR.Tile.Empty;
 					
-					if (r+1 == rows || ((block & BLOCK_BOTTOM) == BLOCK_BOTTOM && ground[c + (r+1) * columns] == 2))
+					if (r+1 == rows || ((block & BLOCK_BOTTOM) == BLOCK_BOTTOM && ground[c + (r+1) * columns] == GROUND_GROUND))
 						newTile = OBTEDOR.Tile.Spike_WallBelow;
 						
-					if (r == 0 || ((block & BLOCK_TOP) == BLOCK_TOP && ground[c + (r-1) * columns] == 2))
+					if (r == 0 || ((block & BLOCK_TOP) == BLOCK_TOP && ground[c + (r-1) * columns] == GROUND_GROUND))
 					{
 						if (newTile == OBTEDOR.Tile.Empty)
 							newTile = OBTEDOR.Tile.Spike_WallAbove;
@@ -3466,7 +3462,7 @@ public class OBTEDORProcessing
 							betweenSpikes = true;
 					}
 					
-					if (c == 0 || ((block & BLOCK_LEFT) == BLOCK_LEFT && ground[c-1 + r * columns] == 2))
+					if (c == 0 || ((block & BLOCK_LEFT) == BLOCK_LEFT && ground[c-1 + r * columns] == GROUND_GROUND))
 					{
 						if (newTile == OBTEDOR.Tile.Empty)
 							newTile = OBTEDOR.Tile.Spike_WallLeft;
@@ -3474,7 +3470,7 @@ public class OBTEDORProcessing
 							betweenSpikes = true;
 					}
 					
-					if (c+1 == columns || ((block & BLOCK_RIGHT) == BLOCK_RIGHT && ground[c+1 + r * columns] == 2))
+					if (c+1 == columns || ((block & BLOCK_RIGHT) == BLOCK_RIGHT && ground[c+1 + r * columns] == GROUND_GROUND))
 					{
 						if (newTile == OBTEDOR.Tile.Empty)
 							newTile = OBTEDOR.Tile.Spike_WallRight;
@@ -3512,15 +3508,15 @@ public class OBTEDORProcessing
 					fires = fires | BLOCK_BOTTOM;
         		tiles.setFireBasedOnNeighbors(fires, c, r);
 			}
-			else if (tile == OBTEDOR.Tile.Empty && ground[c + r * columns] == 1)
+			else if (tile == OBTEDOR.Tile.Empty && ground[c + r * columns] == GROUND_AIR)
 			{
 				int block = glyphs.blockAt(c, r, true);
-				int block2 = block & 4080;
+				int insideMark = block & BLOCK_INSIDE;
 				
 				int blockMark = 0;
-				if (block2 == BLOCK_SLASH)
+				if (insideMark == BLOCK_SLASH)
 					blockMark = BLOCK_SLASH;
-				else if (block2 == BLOCK_BACKSLASH)
+				else if (insideMark == BLOCK_BACKSLASH)
 					blockMark = BLOCK_BACKSLASH;
 				else if (r > 0)
 				{
@@ -3708,7 +3704,7 @@ public class OBTEDORProcessing
 					for (int i = c+1; i < columns; i++)
 					{
 						OBTEDOR.Tile tileCheck = tiles.TileAtColumnRow(i, r);
-						if (ground[i + r * columns] != 1 || (tileCheck != OBTEDOR.Tile.Empty && !OBTEDOR.Utilities.Tile_IsSpike(tileCheck)))
+						if (ground[i + r * columns] != GROUND_AIR || (tileCheck != OBTEDOR.Tile.Empty && !OBTEDOR.Utilities.Tile_IsSpike(tileCheck)))
 							break;
 						
 						int blockCheck = glyphs.blockAt(i, r, false);
@@ -3730,7 +3726,7 @@ public class OBTEDORProcessing
 						{
 							// A one-cell platform under a chest is placed only next to ground, so
 							// a chest in the open does not get a platform by itself.
-							if (c > 0 && ground[c - 1 + r * columns] == 2 || c < columns-1 && ground[c + 1 + r * columns] == 2)
+							if (c > 0 && ground[c - 1 + r * columns] == GROUND_GROUND || c < columns-1 && ground[c + 1 + r * columns] == GROUND_GROUND)
 								tiles.AddPlatformTileAtColumnRow(OBTEDOR.Tile.Platform_Point, c, r);
 						}
 					}
