@@ -32,8 +32,8 @@ namespace OBTEDOR {
         private const int BLOCK_BOTTOM = 0x08;
 
         /// <summary>
-        /// Set to -1 by the reader constructor when reading fails or the stored size is zero;
-        /// isInvalid only tests for 0, so such a grid is not reported as invalid.
+        /// Set to -1 by the reader constructor when reading fails or the stored size is zero,
+        /// which isInvalid reports.
         /// </summary>
         private int _rows;          // number of rows in the grid
         private int _columns;       // number of columns in the grid
@@ -575,19 +575,19 @@ namespace OBTEDOR {
                         // check for a neighboring ground block
                         bool isGndPlane = false;
                         int mode = blockAt(column - 1, row);
-                        if ((mode & 0xff0) == 0xfc0) {
+                        if ((mode & BLOCK_INSIDE) == 0xfc0) {
                             isGndPlane = true;
                         } else {
                             mode = blockAt(column + 1, row);
-                            if ((mode & 0xff0) == 0xfc0) {
+                            if ((mode & BLOCK_INSIDE) == 0xfc0) {
                                 isGndPlane = true;
                             } else {
                                 mode = blockAt(column, row - 1);
-                                if ((mode & 0xff0) == 0xfc0) {
+                                if ((mode & BLOCK_INSIDE) == 0xfc0) {
                                     isGndPlane = true;
                                 } else {
                                     mode = blockAt(column, row + 1);
-                                    if ((mode & 0xff0) == 0xfc0) {
+                                    if ((mode & BLOCK_INSIDE) == 0xfc0) {
                                         isGndPlane = true;
                                     }
                                 }
@@ -599,7 +599,7 @@ namespace OBTEDOR {
                             bool isGndColumn = false;
                             if (!isGndColumn) {
                                 for (int c = column - 1; c >= 0; c--) {
-                                    int modeValue = blockAt(c, row) & 0xff0;
+                                    int modeValue = blockAt(c, row) & BLOCK_INSIDE;
 
                                     if (modeValue == 0xfc0) {      // ground block
                                         isGndColumn = true;
@@ -611,7 +611,7 @@ namespace OBTEDOR {
                             }
                             if (!isGndColumn) {
                                 for (int c = column + 1; c < _columns; c++) {
-                                    int modeValue = blockAt(c, row) & 0xff0;
+                                    int modeValue = blockAt(c, row) & BLOCK_INSIDE;
 
                                     if (modeValue == 0xfc0) {      // ground block
                                         isGndColumn = true;
@@ -623,7 +623,7 @@ namespace OBTEDOR {
                             }
                             if (!isGndColumn) {
                                 for (int r = row - 1; r >= 0; r--) {
-                                    int modeValue = blockAt(column, r) & 0xff0;
+                                    int modeValue = blockAt(column, r) & BLOCK_INSIDE;
 
                                     if (modeValue == 0xfc0) {      // ground block
                                         isGndColumn = true;
@@ -635,7 +635,7 @@ namespace OBTEDOR {
                             }
                             if (!isGndColumn) {
                                 for (int r = row + 1; r < _rows; r++) {
-                                    int modeValue = blockAt(column, r) & 0xff0;
+                                    int modeValue = blockAt(column, r) & BLOCK_INSIDE;
 
                                     if (modeValue == 0xfc0) {      // ground block
                                         isGndColumn = true;
@@ -687,54 +687,54 @@ namespace OBTEDOR {
 
                     // fix shared edges
                     // clear above
-                    if ((blockAt(column, row - 1) & (0xff0)) == 0x10) {
+                    if ((blockAt(column, row - 1) & BLOCK_INSIDE) == 0x10) {
                         visibleChange |= stampInsideBlockAt(column, row - 1, 0);
                         visibleChange |= removeEdgeAt(column, row - 1, BLOCK_BOTTOM);
 
                         int neighborMode = blockAt(column - 1, row - 1);
-                        if ((neighborMode & (0x0f)) != 0x0f) {
+                        if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                             visibleChange |= removeEdgeAt(column, row - 1, BLOCK_LEFT);
                         }
                         neighborMode = blockAt(column + 1, row - 1);
-                        if ((neighborMode & (0x0f)) != 0x0f) {
+                        if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                             visibleChange |= removeEdgeAt(column, row - 1, BLOCK_RIGHT);
                         }
                         neighborMode = blockAt(column, row - 2);
-                        if ((neighborMode & (0x0f)) != 0x0f) {
+                        if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                             visibleChange |= removeEdgeAt(column, row - 1, BLOCK_TOP);
                         }
                     }
 
                     // clear below
-                    if ((blockAt(column, row + 1) & (0xff0)) == 0x10) {
+                    if ((blockAt(column, row + 1) & BLOCK_INSIDE) == 0x10) {
                         visibleChange |= stampInsideBlockAt(column, row + 1, 0);
                         visibleChange |= removeEdgeAt(column, row + 1, BLOCK_TOP);
 
                         int neighborMode = blockAt(column - 1, row + 1);
-                        if ((neighborMode & (0x0f)) != 0x0f) {
+                        if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                             visibleChange |= removeEdgeAt(column, row + 1, BLOCK_LEFT);
                         }
                         neighborMode = blockAt(column + 1, row + 1);
-                        if ((neighborMode & (0x0f)) != 0x0f) {
+                        if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                             visibleChange |= removeEdgeAt(column, row + 1, BLOCK_RIGHT);
                         }
                         neighborMode = blockAt(column, row + 2);
-                        if ((neighborMode & (0x0f)) != 0x0f) {
+                        if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                             visibleChange |= removeEdgeAt(column, row + 1, BLOCK_BOTTOM);
                         }
                     }
                 } else {        // any other mode
                                 // check for a frame draw
 
-                    int px = mark & (0x0f);
+                    int px = mark & BLOCK_OUTSIDE;
                     // A mark with all four edge bits set is a framed glyph: the inside is stamped,
                     // then outlined.
-                    if (px == 0x0f) {               // frame draw
-                        visibleChange |= stampInsideBlockAt(column, row, mark & (0xff0));
+                    if (px == BLOCK_OUTLINED) {               // frame draw
+                        visibleChange |= stampInsideBlockAt(column, row, mark & BLOCK_INSIDE);
                         visibleChange |= addEdgeAt(column, row, BLOCK_OUTLINED);
 
                         // clear glyph block if it's hanging out all alone
-                        int glyphBlock = mark & (0xff0);
+                        int glyphBlock = mark & BLOCK_INSIDE;
                         // Only 0x90 and 0xe0 framed blocks get the isolation check. If boxed in on
                         // all four sides, one open cell is cleared, trying above, then left, then
                         // right.
@@ -910,58 +910,58 @@ namespace OBTEDOR {
                             // first try above, then left, then right
                             if (row > 0) {      // clear top
                                 visibleChange |= stampInsideBlockAt(column, row - 1, 0);
-                                visibleChange |= removeEdgeAt(column, row - 1, 0x08);
+                                visibleChange |= removeEdgeAt(column, row - 1, BLOCK_BOTTOM);
 
                                 int neighborMode = blockAt(column - 1, row - 1);
 
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column, row - 1, 0x01);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column, row - 1, BLOCK_LEFT);
                                 }
 
                                 neighborMode = blockAt(column + 1, row - 1);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column, row - 1, 0x02);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column, row - 1, BLOCK_RIGHT);
                                 }
 
                                 neighborMode = blockAt(column, row - 2);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column, row - 1, 0x04);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column, row - 1, BLOCK_TOP);
                                 }
                             } else if (column > 0) {         // clear left
                                 visibleChange |= stampInsideBlockAt(column - 1, row, 0);
-                                visibleChange |= removeEdgeAt(column - 1, row, 0x02);
+                                visibleChange |= removeEdgeAt(column - 1, row, BLOCK_RIGHT);
 
                                 int neighborMode = blockAt(column - 2, row);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column - 1, row, 0x01);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column - 1, row, BLOCK_LEFT);
                                 }
 
                                 neighborMode = blockAt(column - 1, row + 1);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column - 1, row, 0x08);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column - 1, row, BLOCK_BOTTOM);
                                 }
 
                                 neighborMode = blockAt(column - 1, row - 1);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column - 1, row, 0x04);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column - 1, row, BLOCK_TOP);
                                 }
                             } else {        // just clear column to the right
                                 visibleChange |= stampInsideBlockAt(column + 1, row, 0);
-                                visibleChange |= removeEdgeAt(column + 1, row, 0x01);
+                                visibleChange |= removeEdgeAt(column + 1, row, BLOCK_LEFT);
 
                                 int neighborMode = blockAt(column + 2, row);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column + 1, row, 0x02);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column + 1, row, BLOCK_RIGHT);
                                 }
 
                                 neighborMode = blockAt(column + 1, row + 1);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column + 1, row, 0x08);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column + 1, row, BLOCK_BOTTOM);
                                 }
 
                                 neighborMode = blockAt(column + 1, row - 1);
-                                if ((neighborMode & (0x0f)) != 0x0f) {
-                                    visibleChange |= removeEdgeAt(column + 1, row, 0x04);
+                                if ((neighborMode & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
+                                    visibleChange |= removeEdgeAt(column + 1, row, BLOCK_TOP);
                                 }
                             }
                         } // if no neighbors to worry about
@@ -977,29 +977,29 @@ namespace OBTEDOR {
             if (column >= 0 && column < _columns &&
                 row >= 0 && row < _rows) {
                 if (mark > 0) {
-                    if ((mark & 0xff0) == mark) {       // draw a glyph block (replace the bits)
+                    if ((mark & BLOCK_INSIDE) == mark) {       // draw a glyph block (replace the bits)
                         visibleChange |= stampInsideBlockAt(column, row, mark);
-                    } else if ((mark & 0x0f) == mark) { // draw frame bits (leave old glyph)
+                    } else if ((mark & BLOCK_OUTSIDE) == mark) { // draw frame bits (leave old glyph)
                         visibleChange |= addEdgeAt(column, row, mark);
-                    } else if ((mark & 0xff0) == 0x10) {        // draw full outline block
+                    } else if ((mark & BLOCK_INSIDE) == 0x10) {        // draw full outline block
                         visibleChange |= stampInsideBlockAt(column, row, 0x10);
-                        visibleChange |= addEdgeAt(column, row, 0x0f);
+                        visibleChange |= addEdgeAt(column, row, BLOCK_OUTLINED);
                     }
                 } else if (mark < 0) {      // draw empty block or border
                     int removeMark = -mark;
 
                     // first: can I remove an edge?
-                    if ((removeMark & 0xff0) == removeMark) {       // remove an inside glyph block?
-                        if ((_blocks[column + row * _columns] & 0xff0) == removeMark) { // okay, erase the glyph block
+                    if ((removeMark & BLOCK_INSIDE) == removeMark) {       // remove an inside glyph block?
+                        if ((_blocks[column + row * _columns] & BLOCK_INSIDE) == removeMark) { // okay, erase the glyph block
                             visibleChange |= stampInsideBlockAt(column, row, 0);
                         }
-                    } else if ((removeMark & 0x0f) == removeMark) { // erase frame bits (leave old glyph)
+                    } else if ((removeMark & BLOCK_OUTSIDE) == removeMark) { // erase frame bits (leave old glyph)
                         visibleChange |= removeEdgeAt(column, row, removeMark);
 
-                    } else if ((removeMark & 0xff0) == 0x10) {         // remove outline block (leave glyph as background)
+                    } else if ((removeMark & BLOCK_INSIDE) == 0x10) {         // remove outline block (leave glyph as background)
                         // Clears the whole cell and withdraws the shared edges from all four
                         // neighbours without touching their other bits.
-                        if ((_blocks[column + row * _columns] & 0xff0) != 0x0) {
+                        if ((_blocks[column + row * _columns] & BLOCK_INSIDE) != 0x0) {
                             _blocks[column + row * _columns] = 0;
                             removeEdgeAt(column, row + 1, BLOCK_TOP, false);
                             removeEdgeAt(column, row - 1, BLOCK_BOTTOM, false);
@@ -1034,9 +1034,9 @@ namespace OBTEDOR {
 
             int currentMark = _blocks[column + row * _columns];
             currentMark &= (BLOCK_OUTLINED);
-            if ((currentMark & BLOCK_LEFT) == 0x01) {
+            if ((currentMark & BLOCK_LEFT) == BLOCK_LEFT) {
                 int neighborBlock = blockAt(column - 1, row);
-                if ((neighborBlock & 0x0f) != 0x0f) {
+                if ((neighborBlock & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                     // XOR clears the neighbour's bit; this is safe only because shared edges are
                     // kept in pairs, so the bit is expected to be set.
                     neighborBlock ^= BLOCK_RIGHT;
@@ -1044,25 +1044,25 @@ namespace OBTEDOR {
                     currentMark ^= BLOCK_LEFT;
                 }
             }
-            if ((currentMark & BLOCK_RIGHT) == 0x02) {
+            if ((currentMark & BLOCK_RIGHT) == BLOCK_RIGHT) {
                 int neighborBlock = blockAt(column + 1, row);
-                if ((neighborBlock & 0x0f) != 0x0f) {
+                if ((neighborBlock & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                     neighborBlock ^= BLOCK_LEFT;
                     hadVisibleChange |= setBlockAt(column + 1, row, neighborBlock);
                     currentMark ^= BLOCK_RIGHT;
                 }
             }
-            if ((currentMark & BLOCK_TOP) == 0x04) {
+            if ((currentMark & BLOCK_TOP) == BLOCK_TOP) {
                 int neighborBlock = blockAt(column, row - 1);
-                if ((neighborBlock & 0x0f) != 0x0f) {
+                if ((neighborBlock & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                     neighborBlock ^= BLOCK_BOTTOM;
                     hadVisibleChange |= setBlockAt(column, row - 1, neighborBlock);
                     currentMark ^= BLOCK_TOP;
                 }
             }
-            if ((currentMark & BLOCK_BOTTOM) == 0x08) {
+            if ((currentMark & BLOCK_BOTTOM) == BLOCK_BOTTOM) {
                 int neighborBlock = blockAt(column, row + 1);
-                if ((neighborBlock & 0x0f) != 0x0f) {
+                if ((neighborBlock & BLOCK_OUTSIDE) != BLOCK_OUTLINED) {
                     neighborBlock ^= BLOCK_TOP;
                     hadVisibleChange |= setBlockAt(column, row + 1, neighborBlock);
                     currentMark ^= BLOCK_BOTTOM;
@@ -1098,7 +1098,7 @@ namespace OBTEDOR {
 
                 // Any mark whose inside part is 0x10 becomes a full dot, 0x1f. The four neighbours
                 // get the matching shared edge without any further reciprocal calls.
-                if ((insideMark & 0xff0) == 0x10) {     // dot
+                if ((insideMark & BLOCK_INSIDE) == 0x10) {     // dot
                     if (_blocks[column + row * _columns] != 0x1f) { // add a dot: set center block to foreground, add edges
                         _blocks[column + row * _columns] = 0x1f;
                         addEdgeAt(column, row + 1, BLOCK_TOP, false);
@@ -1110,9 +1110,9 @@ namespace OBTEDOR {
                 } else {        // change center block independent of edges or remove glyph
                     // Inside marks with edge bits set are ignored. Otherwise the existing edge
                     // bits are kept and the inside is replaced; 0 clears the inside block only.
-                    if ((insideMark & (0x0f)) == 0x00) {    // erase inner block
+                    if ((insideMark & BLOCK_OUTSIDE) == 0x00) {    // erase inner block
                                                             // leave the frame intact
-                        hadVisibleChange |= setBlockAt(column, row, ((_blocks[column + row * _columns]) & (0x0f)) | insideMark);
+                        hadVisibleChange |= setBlockAt(column, row, ((_blocks[column + row * _columns]) & BLOCK_OUTSIDE) | insideMark);
                     }
                 }
             }
@@ -1124,27 +1124,27 @@ namespace OBTEDOR {
             bool b = false;
             if (column >= 0 && column < _columns &&
                 row >= 0 && row < _rows &&
-                (edgeMark & (0x0f)) == edgeMark &&
-                (_blocks[column + row * _columns] & 0x0f) != edgeMark) {
+                (edgeMark & BLOCK_OUTSIDE) == edgeMark &&
+                (_blocks[column + row * _columns] & BLOCK_OUTSIDE) != edgeMark) {
 
                 _blocks[column + row * _columns] |= edgeMark;
 
                 if (recursive) {
-                    if ((edgeMark & 0x04) == 0x04) {
+                    if ((edgeMark & BLOCK_TOP) == BLOCK_TOP) {
                         // add top edge to block above
-                        addEdgeAt(column, row - 1, 0x08, false);
+                        addEdgeAt(column, row - 1, BLOCK_BOTTOM, false);
                     }
-                    if ((edgeMark & 0x08) == 0x08) {
+                    if ((edgeMark & BLOCK_BOTTOM) == BLOCK_BOTTOM) {
                         // add bottom edge to block below
-                        addEdgeAt(column, row + 1, 0x04, false);
+                        addEdgeAt(column, row + 1, BLOCK_TOP, false);
                     }
-                    if ((edgeMark & 0x02) == 0x02) {
+                    if ((edgeMark & BLOCK_RIGHT) == BLOCK_RIGHT) {
                         // add left edge to block on the right
-                        addEdgeAt(column + 1, row, 0x01, false);
+                        addEdgeAt(column + 1, row, BLOCK_LEFT, false);
                     }
-                    if ((edgeMark & 0x01) == 0x01) {
+                    if ((edgeMark & BLOCK_LEFT) == BLOCK_LEFT) {
                         // add right edge to block on the left
-                        addEdgeAt(column - 1, row, 0x02, false);
+                        addEdgeAt(column - 1, row, BLOCK_RIGHT, false);
                     }
                 }
 
@@ -1158,42 +1158,42 @@ namespace OBTEDOR {
             bool b = false;
             if (column >= 0 && column < _columns &&
                 row >= 0 && row < _rows &&
-                (edgeMark & (0x0f)) == edgeMark) {
+                (edgeMark & BLOCK_OUTSIDE) == edgeMark) {
 
                 int mark = _blocks[column + row * _columns];
 
                 // do top, bottom, right, left to watch reciprocal bits first
-                if ((edgeMark & 0x04) == 0x04 &&
-                    (mark & 0x04) == 0x04) {
-                    _blocks[column + row * _columns] -= 0x04;
+                if ((edgeMark & BLOCK_TOP) == BLOCK_TOP &&
+                    (mark & BLOCK_TOP) == BLOCK_TOP) {
+                    _blocks[column + row * _columns] -= BLOCK_TOP;
                     if (recursive) {
-                        removeEdgeAt(column, row - 1, 0x08, false);
+                        removeEdgeAt(column, row - 1, BLOCK_BOTTOM, false);
                     }
                     b = true;
                 }
-                if ((edgeMark & 0x08) == 0x08 &&
-                    (mark & 0x08) == 0x08) {
+                if ((edgeMark & BLOCK_BOTTOM) == BLOCK_BOTTOM &&
+                    (mark & BLOCK_BOTTOM) == BLOCK_BOTTOM) {
 
-                    _blocks[column + row * _columns] -= 0x08;
+                    _blocks[column + row * _columns] -= BLOCK_BOTTOM;
                     if (recursive) {
-                        removeEdgeAt(column, row + 1, 0x04, false);
+                        removeEdgeAt(column, row + 1, BLOCK_TOP, false);
                     }
                     b = true;
                 }
-                if ((edgeMark & 0x02) == 0x02 &&
-                    (mark & 0x02) == 0x02) {
-                    _blocks[column + row * _columns] -= 0x02;
+                if ((edgeMark & BLOCK_RIGHT) == BLOCK_RIGHT &&
+                    (mark & BLOCK_RIGHT) == BLOCK_RIGHT) {
+                    _blocks[column + row * _columns] -= BLOCK_RIGHT;
                     if (recursive) {
-                        removeEdgeAt(column + 1, row, 0x01, false);
+                        removeEdgeAt(column + 1, row, BLOCK_LEFT, false);
                     }
                     b = true;
                 }
-                if ((edgeMark & 0x01) == 0x01 &&
-                    (mark & 0x01) == 0x01) {
+                if ((edgeMark & BLOCK_LEFT) == BLOCK_LEFT &&
+                    (mark & BLOCK_LEFT) == BLOCK_LEFT) {
 
                     _blocks[column + row * _columns]--;
                     if (recursive) {
-                        removeEdgeAt(column - 1, row, 0x02, false);
+                        removeEdgeAt(column - 1, row, BLOCK_RIGHT, false);
                     }
                     b = true;
                 }
@@ -1214,7 +1214,7 @@ namespace OBTEDOR {
                     int blockValue = _blocks[column + row * _columns];
 
                     // draw above?
-                    if ((blockValue & 0x04) == 0x04) {
+                    if ((blockValue & BLOCK_TOP) == BLOCK_TOP) {
                         temp.Write(" - ");
                     } else {
                         temp.Write("   ");
@@ -1231,13 +1231,13 @@ namespace OBTEDOR {
                     int blockValue = _blocks[column + row * _columns];
 
                     // draw left wall?
-                    if ((blockValue & 0x01) == 0x01) {
+                    if ((blockValue & BLOCK_LEFT) == BLOCK_LEFT) {
                         temp.Write("[");
                     } else {
                         temp.Write(" ");
                     }
 
-                    int modeValue = blockValue & 0xff0;
+                    int modeValue = blockValue & BLOCK_INSIDE;
                     if (modeValue == 0x0) {
                         temp.Write(" ");
                     } else if (modeValue == 0x10) {
@@ -1290,7 +1290,7 @@ namespace OBTEDOR {
                     }
 
                     // draw right wall?
-                    if ((blockValue & 0x02) == 0x02) {
+                    if ((blockValue & BLOCK_RIGHT) == BLOCK_RIGHT) {
                         temp.Write("]");
                     } else {
                         temp.Write(" ");
@@ -1302,7 +1302,7 @@ namespace OBTEDOR {
                 for (int column = 0; column < _columns; column++) {
                     int blockValue = _blocks[column + row * _columns];
                     // draw below?
-                    if ((blockValue & 0x08) == 0x08) {
+                    if ((blockValue & BLOCK_BOTTOM) == BLOCK_BOTTOM) {
                         temp.Write(" _ ");
                     } else {
                         temp.Write("   ");
