@@ -482,7 +482,7 @@ public class OBTEDORProcessing
 	/// Copies position, movement and contents. The contents go through LandMass_copyFromTo, so
 	/// feature lists are appended as described there.
 	/// </summary>
-	protected static void PPMovingLandMass_copyFromTo(ref OBTEDOR.MovingLandMass fromLand, ref OBTEDOR.MovingLandMass toLand)
+	protected static void MovingLandMass_copyFromTo(ref OBTEDOR.MovingLandMass fromLand, ref OBTEDOR.MovingLandMass toLand)
 	{
 		toLand.column = fromLand.column;
 		toLand.row = fromLand.row;

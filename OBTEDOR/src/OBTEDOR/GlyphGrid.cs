@@ -106,7 +106,7 @@ namespace OBTEDOR {
                 // Running out of data on the very first byte is the normal end of a multi-grid
                 // stream, so it is logged quietly instead of as an error.
                 try {
-                    rows = (int)(reader.ReadByte());
+                    rows = reader.ReadByte();
                 }
                 catch (EndOfStreamException) {
                     Debug.Log("   Done with this file, no more glyphs to read");
@@ -119,7 +119,7 @@ namespace OBTEDOR {
                 }
                 Debug.Log("   rows: " + rows);
 
-                int columns = (int)(reader.ReadByte());
+                int columns = reader.ReadByte();
                 Debug.Log("   columns: " + columns);
 
                 // Both sizes come from single bytes, so each is 0..255 and the product cannot
