@@ -397,8 +397,8 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
     public void EnumerateAllSheets(OBTEDOR.World.SheetCallback action) {
         List<OBTEDOR.Sheet> sheets = world.getAllSheets();
         foreach(OBTEDOR.Sheet sh in sheets) {
-            OBTEDOR.Sheet srtSheet = sh;
-            action(ref srtSheet);
+            OBTEDOR.Sheet sheetCopy = sh;
+            action(ref sheetCopy);
         }
     }
 
@@ -425,8 +425,8 @@ public class OBTEDORProject : OBTEDOR.WorldSaveProxy, OBTEDOR.GlyphWorldSaveProx
     public void EnumerateSheetsNeighboringSheet(OBTEDOR.Sheet originalSheet, OBTEDOR.World.SheetCallback action) {
         List<OBTEDOR.Sheet> sheets = world.getSheetsNeighboringSheet(originalSheet);
         foreach(OBTEDOR.Sheet sh in sheets) {
-            OBTEDOR.Sheet srtSheet = sh;
-            action(ref srtSheet);
+            OBTEDOR.Sheet sheetCopy = sh;
+            action(ref sheetCopy);
         }
     }
 
