@@ -755,9 +755,9 @@ namespace OBTEDOR
             {
                 if(Utilities.Tile_IsSpike(tiles[column + row * columns_]))
                 {
-                    // Placing on a spike cell uses the enum value 106 above the given tile; a
-                    // platform tile with value 30 becomes value 136.
-                    tiles[column + row * columns_] = (Tile)((int)tile + 128 - 22);
+                    // Placing on a spike cell uses the spiked run, 106 values above the given
+                    // tile: Platform_Left becomes Platform_Left_SpikeBelow.
+                    tiles[column + row * columns_] = (Tile)((int)tile + Tile.Platform_Left_SpikeBelow - Tile.Platform_Left);
                 }
                 else
                 {
