@@ -71,8 +71,8 @@ namespace OBTEDOR
 			
 			sheets = new Dictionary<int, Sheet>();
 			startingCharacter = new DesignChoice (0, 0);
-			startingLocation = new WorldLocation (-1, new GridLocation ());
-			endingLocation = new WorldLocation (-1, new GridLocation ());
+			startingLocation = new WorldLocation (WorldLocation.INVALID_SHEET_ID, new GridLocation ());
+			endingLocation = new WorldLocation (WorldLocation.INVALID_SHEET_ID, new GridLocation ());
 
 			portalMappings = new Dictionary<WorldPortalID, WorldPortalID> (0);
 
@@ -176,8 +176,8 @@ namespace OBTEDOR
 			statisticsPerSheet = new Dictionary<int, SheetStatistics> ();
 			
 			if (empty) {
-				startingLocation = new WorldLocation (-1, new GridLocation ());
-				endingLocation = new WorldLocation (-1, new GridLocation ());
+				startingLocation = new WorldLocation (WorldLocation.INVALID_SHEET_ID, new GridLocation ());
+				endingLocation = new WorldLocation (WorldLocation.INVALID_SHEET_ID, new GridLocation ());
 				portalMappings = new Dictionary<WorldPortalID, WorldPortalID> (0);
 			} else {
 				Sheet nuSheet;
